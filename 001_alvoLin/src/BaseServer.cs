@@ -1,0 +1,6 @@
+using System.Net.Sockets;
+using Deusty.Net.Jingle;
+
+namespace alvoLin
+{
+}
