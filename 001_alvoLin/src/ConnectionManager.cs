@@ -854,6 +854,10 @@ namespace alvoLin
         {
             if (tunnelListener == null)
                 return;
+            foreach (string jid in tunnelListener.getJids())
+            {
+                this.jc.SendCurrentActiveApp(jid, processName, windowTitle);
+            }
         }
 
         #endregion
@@ -953,7 +957,7 @@ namespace alvoLin
 
                 if (jc.IsLoggedIn())
                 {
-                    jc.SetLoginTarget(JingleConstants.JingleLoginTarget.JingleLoginTargetSignedOut);
+                    jc.SetLoginTarget((int)JingleConstants.JingleLoginTarget.JingleLoginTargetSignedOut);
                 }
                 else
                 {

@@ -6,6 +6,10 @@ namespace alvoLin
     /*
      * The interface to the code that reports usage analytics
      */
+    public class AppDatum
+    {
+    }
+
     public interface IAnalyticsManager
     {
         /// <summary>

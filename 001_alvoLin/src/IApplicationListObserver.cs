@@ -30,6 +30,19 @@ namespace alvoLin
     }
 
 
+    /// <summary>
+    /// Data contract for an application running on this machine, sent to the remote side.
+    /// </summary>
+    [DataContract()]
+    public struct ActiveApplication
+    {
+        [DataMember()]
+        public string name;
+
+        [DataMember()]
+        public string processName;
+    }
+
     public interface IApplicationListObserver
     {
         /// <summary>

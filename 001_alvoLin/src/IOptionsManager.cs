@@ -1,6 +1,5 @@
 using System;
 using Microsoft.Win32;
-using Deusty.Net.Jingle;
 using System.Runtime.Serialization.Json;
 
 namespace alvoLin

@@ -55,7 +55,8 @@ namespace alvoLin
             JingleLoginStateSignedIn,
             JingleLoginStateSigningIn,
             JingleLoginStateSigningOut,
-            JingleLoginStateSignedOutAndReconnecting
+            JingleLoginStateSignedOutAndReconnecting,
+            JingleLoginStateChanging
         }
 
         public enum JingleLoginTarget

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Configuration;
 
 namespace alvoLin
 {
@@ -12,8 +13,15 @@ namespace alvoLin
 
          private static NetFwTypeLib.INetFwMgr GetFirewallManager()
         {
-            Type objectType = Type.GetTypeFromCLSID(new Guid(CLSID_FIREWALL_MANAGER));
+            Type objectType = settingType("firewallManagerType") ?? Type.GetTypeFromCLSID(new Guid(CLSID_FIREWALL_MANAGER));
             return Activator.CreateInstance(objectType) as NetFwTypeLib.INetFwMgr;
+        }
+
+        // a type named in the appSettings stands in for the COM class
+        private static Type settingType(string key)
+        {
+            string typeName = ConfigurationManager.AppSettings[key];
+            return typeName == null ? null : Type.GetType(typeName, true);
         }
 
         private static NetFwTypeLib.INetFwMgr sharedFireWallManager = GetFirewallManager();
@@ -59,7 +67,7 @@ namespace alvoLin
                 }
                 
 
-                    Type type = Type.GetTypeFromProgID(PROGID_AUTHORIZED_APPLICATION);
+                    Type type = settingType("firewallAuthorizedApplicationType") ?? Type.GetTypeFromProgID(PROGID_AUTHORIZED_APPLICATION);
                     NetFwTypeLib.INetFwAuthorizedApplication authorizedApp = Activator.CreateInstance(type) as NetFwTypeLib.INetFwAuthorizedApplication;
                     authorizedApp.Name = appName;
                     authorizedApp.ProcessImageFileName = path;

@@ -3,6 +3,7 @@ using System.Text;
 using System.Net;
 using System.IO;
 using System.Runtime.Serialization.Json;
+using alvoLin;
 
 namespace midaNix.Classes
 {

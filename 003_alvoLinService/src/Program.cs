@@ -38,7 +38,7 @@ namespace alvoLinService
                 );
 
                 warnLog.WriteEntry(ErrorText, EventLogEntryType.Error);
-                ErrorReportManager.ReportError(ex, "", ErrorReportManager.ErrorLocations.SERVICE, "");
+                ErrorReportManager.ReportError(ex, "", ErrorReportManager.ErrorLocations.ServiceStart, "");
             }
         }
     }

@@ -25,7 +25,7 @@ namespace alvoLinService
             cm = connectionManager;
             // Starting at Disconnected means a wake without an earlier drop on suspend never
             // starts a connection.
-            savedConnectionTarget = ConnectionTarget.Disconnected;
+            savedConnectionTarget = ConnectionTarget.SignedOut;
             InitializeComponent();
         }
 
@@ -56,23 +56,23 @@ namespace alvoLinService
         {
             // The connection is dropped and remembered only when both target and state are
             // Connected. A pending connection is left alone.
-            if (cm.getConnectionTarget() == ConnectionTarget.Connected
+            if (cm.getConnectionTarget() == ConnectionTarget.SignedIn
                 && cm.getConnectionState() == ConnectionState.Connected)
             {
                 //cnxn was on before the suspend, stop the cnxn and remember it
                 cm.userRequestedStateChange();
-                this.savedConnectionTarget = ConnectionTarget.Connected;
+                this.savedConnectionTarget = ConnectionTarget.SignedIn;
             }
         }
 
         //restore connection target if it was connected before power state change
         private void PowerMode_Resume()
         {
-            if (savedConnectionTarget == ConnectionTarget.Connected)
+            if (savedConnectionTarget == ConnectionTarget.SignedIn)
             {
                 // The restore call is made only while the target is still Disconnected, so a
                 // connection already requested again is not touched.
-                if (cm.getConnectionTarget() == ConnectionTarget.Disconnected)
+                if (cm.getConnectionTarget() == ConnectionTarget.SignedOut)
                 {
                     cm.userRequestedStateChange();
                 }

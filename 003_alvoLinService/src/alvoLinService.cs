@@ -154,7 +154,7 @@ namespace alvoLinService
                 Log("Saved error log to path: " + string.Join("\\", log_dir_arr.Take(log_dir_arr.Length - 1).ToArray()));
                 SaveLog(string.Join("\\", log_dir_arr.Take(log_dir_arr.Length - 1).ToArray()) + "\\alvoLinServiceErrorLog.log");
 
-                alvoLin.ErrorReportManager.ReportError(ex, om.username, ErrorReportManager.ErrorLocations.SERVICE, String.Join("", logBuffer.ToArray()));
+                alvoLin.ErrorReportManager.ReportError(ex, om.username, ErrorReportManager.ErrorLocations.ServiceRun, String.Join("", logBuffer.ToArray()));
             }
             finally
             {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Net.NetworkInformation;
 using System.Net;
 using System.Net.Sockets;
+using System.Configuration;
 
 namespace landeNix
 {
@@ -103,8 +104,8 @@ namespace landeNix
         public void SendWOLPacketTo(PhysicalAddress wakeAddr)
         {
             // Port 9 is the discard port, a common target for magic packets; the limited broadcast
-            // address keeps the packet on the local segment.
-            IPEndPoint broadcast = new IPEndPoint(IPAddress.Broadcast, 9);
+            // address keeps the packet on the local segment unless the setting names another.
+            IPEndPoint broadcast = new IPEndPoint(setting("wolBroadcastAddress", IPAddress.Broadcast), 9);
             UdpClient udpClient = new UdpClient();
             udpClient.EnableBroadcast = true;
             // A 6-byte zeroed array stands in for the "empty" password; null means no password
@@ -186,7 +187,7 @@ namespace landeNix
             // Creating a UDP client with a remote host only binds and picks a route; no datagram
             // is sent, so the local endpoint reveals the interface the system would use for
             // outbound traffic.
-            var s = new UdpClient("8.8.8.8", 53);
+            var s = new UdpClient(setting("primaryIPProbeAddress", IPAddress.Parse("8.8.8.8")).ToString(), 53);
             var endpt = s.Client.LocalEndPoint as IPEndPoint;
             if (endpt != null)
             {
@@ -197,6 +198,12 @@ namespace landeNix
                 return null;
             }
 
+        }
+
+        private static IPAddress setting(string key, IPAddress defaultAddress)
+        {
+            string value = ConfigurationManager.AppSettings[key];
+            return value == null ? defaultAddress : IPAddress.Parse(value);
         }
 
         private IPAddress DiscoverDefaultRouter()

@@ -20,6 +20,24 @@ namespace IWshRuntimeLibrary
         new object CreateShortcut([In(), MarshalAs(UnmanagedType.BStr)] string PathLink);
     }
 
+    [Guid("F935DC21-1CF0-11D0-ADB9-00C04FD58A0B")]
+    [ComImport()]
+    public interface IWshShell
+    {
+        [DispId(1002)]
+        [return: MarshalAs(UnmanagedType.IDispatch)]
+        object CreateShortcut([In(), MarshalAs(UnmanagedType.BStr)] string PathLink);
+    }
+
+    [Guid("24BE5A30-EDFE-11D2-B933-00104B365C9F")]
+    [ComImport()]
+    public interface IWshShell2 : IWshShell
+    {
+        [DispId(1002)]
+        [return: MarshalAs(UnmanagedType.IDispatch)]
+        new object CreateShortcut([In(), MarshalAs(UnmanagedType.BStr)] string PathLink);
+    }
+
     /// <summary>
     /// Shortcut object returned by CreateShortcut; only TargetPath is exposed here, under DispId
     /// 1005.

@@ -1,9 +1,9 @@
 using System;
 using System.Reflection;
 
-namespace midaNix.Classes
+namespace alvoLin
 {
-    class AppMetadataManager
+    public class AppMetadataManager
     {
         private static volatile AppMetadataManager sharedAppMetadataManager_;
         private static object syncRoot = new Object();

@@ -3,11 +3,12 @@ using System.Net.Sockets;
 using System.Net;
 using System.Threading;
 
-namespace midaNix.Classes
+namespace alvoLin
 {
     class ServiceFinder
     {
         ServiceType serviceType;
+        int portToConnect;
         bool didFindService;
         ServiceFinderDelegate theDelegate;
 
@@ -17,9 +18,10 @@ namespace midaNix.Classes
             theDelegate = aDelegate;
         }
 
-        public void findService(ServiceType aServiceType)
+        public void findService(Service aService)
         {
-            serviceType = aServiceType;
+            serviceType = aService.serviceType;
+            portToConnect = aService.port;
 
             Thread findThread = new Thread(startFindingService);
             findThread.Start();
@@ -27,23 +29,6 @@ namespace midaNix.Classes
 
         public void startFindingService()
         {
-            OptionsManager om = OptionsManager.sharedOptionsManager;
-
-            int portToConnect;
-
-            if (serviceType == ServiceType.ServiceTypeVNC)
-            {
-                portToConnect = om.vncSearchPort;
-            }
-            else if (serviceType == ServiceType.ServiceTypeSSH)
-            {
-                portToConnect = om.sshSearchPort;
-            }
-            else
-            {
-                portToConnect = -1;
-            }
-
             try
             {
                 TcpClient tcp = new TcpClient();
@@ -80,6 +65,11 @@ namespace midaNix.Classes
                             //we got our match
                             didFindService = true;
                         }
+                    }
+                    else if (serviceType == ServiceType.ServiceTypeRDP)
+                    {
+                        // an RDP server waits for the client to speak first
+                        didFindService = true;
                     }
                     tcp.Client.Disconnect(false);
                 }

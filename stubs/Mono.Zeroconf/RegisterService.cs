@@ -1,0 +1,58 @@
+// Stand-in for Mono.Zeroconf (Debian's crashes the process under Mono here, NuGet serves none):
+// the members that alvoLin's ServicePublisher calls. A registration is an avahi-publish process
+// that keeps the service published until Dispose.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+
+namespace Mono.Zeroconf
+{
+    public class TxtRecord
+    {
+        internal List<string> items = new List<string>();
+
+        public void Add(string key, string value)
+        {
+            items.Add(key + "=" + value);
+        }
+    }
+
+    public class RegisterService : IDisposable
+    {
+        public string Name;
+        public ushort UPort;
+        public string RegType;
+        public string ReplyDomain;
+        public TxtRecord TxtRecord;
+
+        private Process publisher;
+
+        public void Register()
+        {
+            ProcessStartInfo psi = new ProcessStartInfo("avahi-publish");
+            psi.UseShellExecute = false;
+            psi.Arguments = "-s " + quote(Name) + " " + RegType + " " + UPort;
+            if (ReplyDomain != null && ReplyDomain != "local.")
+                psi.Arguments = "-d " + quote(ReplyDomain) + " " + psi.Arguments;
+            if (TxtRecord != null)
+                foreach (string item in TxtRecord.items)
+                    psi.Arguments += " " + quote(item);
+            publisher = Process.Start(psi);
+        }
+
+        private static string quote(string s)
+        {
+            return "\"" + s.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
+        }
+
+        public void Dispose()
+        {
+            if (publisher != null && !publisher.HasExited)
+            {
+                publisher.Kill();
+                publisher.WaitForExit();
+            }
+            publisher = null;
+        }
+    }
+}
