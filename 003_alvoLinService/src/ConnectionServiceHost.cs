@@ -492,10 +492,11 @@ namespace alvoLinService
             {
                 lock (statusSub)
                 {
-                    StatusUpdateCallback callback = OperationContext.Current.GetCallbackChannel<StatusUpdateCallback>();
-                    if (statusSub.Contains(callback))
+                    // found by session: Mono's callback proxies don't compare equal, even to themselves
+                    int index = statusSub.FindIndex(c => ((IContextChannel)c).SessionId == OperationContext.Current.SessionId);
+                    if (index >= 0)
                     {
-                        statusSub.Remove(callback);
+                        statusSub.RemoveAt(index);
                         if (statusSub.Count == 0 && !om.keepRunning)
                         {
                             Disconnect();
