@@ -3,6 +3,8 @@
  * played by connections to 127.0.0.1 at LIBJINGLE_REQUEST_PORT (default 15222), one request line
  * each: "tunnel <jid> vnc|rdp encrypted|plain", "wol <mac> <ip;ip;...>", "exec <program>". */
 #include <netinet/in.h>
+#include <errno.h>
+#include <poll.h>
 #include <pthread.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -10,6 +12,9 @@
 #include <sys/socket.h>
 #include <arpa/inet.h>
 #include <unistd.h>
+
+/* Mono's signals interrupt the system calls of threads that have called into managed code */
+#define RETRY(call) ({ ssize_t r_; do r_ = (call); while (r_ < 0 && errno == EINTR); r_; })
 
 typedef void (*void_cb)(void);
 typedef void (*int2_cb)(int, int);
@@ -100,13 +105,12 @@ static void ask_mac(mac_cb cb, const char *key)
 static void relay(int a, int b)
 {
     char buf[16384];
-    fd_set fds;
+    struct pollfd fds[2] = { { .fd = a, .events = POLLIN }, { .fd = b, .events = POLLIN } };
     for (;;) {
-        FD_ZERO(&fds); FD_SET(a, &fds); FD_SET(b, &fds);
-        if (select((a > b ? a : b) + 1, &fds, NULL, NULL, NULL) < 0) return;
-        int from = FD_ISSET(a, &fds) ? a : b, to = from == a ? b : a;
-        ssize_t n = read(from, buf, sizeof buf);
-        if (n <= 0 || write(to, buf, n) != n) return;
+        if (RETRY(poll(fds, 2, -1)) < 0) return;
+        int from = fds[0].revents ? a : b, to = from == a ? b : a;
+        ssize_t n = RETRY(read(from, buf, sizeof buf));
+        if (n <= 0 || RETRY(write(to, buf, n)) != n) return;
     }
 }
 
@@ -123,9 +127,9 @@ static void tunnel_request(int fd, const char *remote, const char *type, const c
     addr.sin_addr.s_addr = inet_addr(tunnel_ip[id % MAX_IDS]);
     addr.sin_port = htons(tunnel_port[id % MAX_IDS][st]);
     out = socket(AF_INET, SOCK_STREAM, 0);
-    if (connect(out, (struct sockaddr *)&addr, sizeof addr) == 0) {
+    if (RETRY(connect(out, (struct sockaddr *)&addr, sizeof addr)) == 0) {
         on_tunnel_accepted(remote, id);
-        if (rest_len == 0 || write(out, rest, rest_len) == (ssize_t)rest_len) relay(fd, out);
+        if (rest_len == 0 || RETRY(write(out, rest, rest_len)) == (ssize_t)rest_len) relay(fd, out);
     } else {
         logf_("libjingle: tunnel for %s to a %s service failed", remote, type);
     }
@@ -141,7 +145,7 @@ static void *serve_request(void *arg)
     size_t len = 0;
     char *nl = NULL;
     ssize_t n;
-    while (len < sizeof buf - 1 && (n = read(fd, buf + len, sizeof buf - 1 - len)) > 0) {
+    while (len < sizeof buf - 1 && (n = RETRY(read(fd, buf + len, sizeof buf - 1 - len))) > 0) {
         len += n;
         buf[len] = 0;
         if ((nl = strchr(buf, '\n'))) break;
@@ -166,7 +170,7 @@ static void *request_loop(void *arg)
 {
     int lfd = (int)(long)arg, fd;
     pthread_t t;
-    while ((fd = accept(lfd, NULL, NULL)) >= 0) {
+    while ((fd = RETRY(accept(lfd, NULL, NULL))) >= 0) {
         pthread_create(&t, NULL, serve_request, (void *)(long)fd);
         pthread_detach(t);
     }

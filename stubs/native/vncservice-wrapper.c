@@ -1,12 +1,15 @@
 /* Stand-in for vncservice-wrapper.dll, the TightVNC server (a renderer, not rebuilt here).
  * ServiceStart listens on the port, greets each client with the RFB version line and echoes
  * what it sends. */
+#include <errno.h>
 #include <netinet/in.h>
 #include <pthread.h>
 #include <stdbool.h>
 #include <string.h>
 #include <sys/socket.h>
 #include <unistd.h>
+
+#define RETRY(call) ({ ssize_t r_; do r_ = (call); while (r_ < 0 && errno == EINTR); r_; })
 
 static int listen_fd = -1;
 static int server_port = 5900;
@@ -23,9 +26,9 @@ static void *serve_client(void *arg)
     for (int i = 0; i < 64; i++)
         if (clients[i] == 0) { clients[i] = fd; slot = i; break; }
     pthread_mutex_unlock(&lock);
-    if (write(fd, "RFB 003.008\n", 12) == 12)
-        while ((n = read(fd, buf, sizeof buf)) > 0)
-            if (write(fd, buf, n) != n) break;
+    if (RETRY(write(fd, "RFB 003.008\n", 12)) == 12)
+        while ((n = RETRY(read(fd, buf, sizeof buf))) > 0)
+            if (RETRY(write(fd, buf, n)) != n) break;
     pthread_mutex_lock(&lock);
     if (slot >= 0) clients[slot] = 0;
     pthread_mutex_unlock(&lock);
@@ -37,7 +40,7 @@ static void *accept_loop(void *arg)
 {
     int lfd = (int)(long)arg, fd;
     pthread_t t;
-    while ((fd = accept(lfd, NULL, NULL)) >= 0) {
+    while ((fd = RETRY(accept(lfd, NULL, NULL))) >= 0) {
         pthread_create(&t, NULL, serve_client, (void *)(long)fd);
         pthread_detach(t);
     }
