@@ -1007,9 +1007,10 @@ namespace alvoLin
 
                 if (busyPorts.Count() > 0)
                 {
+                    // a port listened on for IPv4 and IPv6 is listed twice
                     var busyPorts2 =
-                    from p in IPGlobalProperties.GetIPGlobalProperties()
-                    .GetActiveTcpListeners() where p.Port > 5900 orderby p.Port select p.Port;
+                    (from p in IPGlobalProperties.GetIPGlobalProperties()
+                    .GetActiveTcpListeners() where p.Port > 5900 orderby p.Port select p.Port).Distinct();
                     if (busyPorts2.Count() > 0)
                     {
                         int prevPort = busyPorts2.First();

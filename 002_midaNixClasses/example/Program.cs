@@ -14,7 +14,7 @@ namespace SettingsExample
         [STAThread]
         static void Main()
         {
-            OptionsManager om = new OptionsManager();
+            alvoLin.OptionsManager om = new alvoLin.OptionsManager();
             FormLogger logger = new FormLogger();
             logger.Log("Settings example started");
             SettingsForm form = new SettingsForm(om, false);

@@ -18,8 +18,10 @@ namespace alvoLin.Tests
     {
         const string jid = "user@mail.example/alvoLin.iphone.1";
 
-        static TcpClient request(string line)
+        // a tunnel request waits until the one before it is relayed: the relay arms one at a time
+        static TcpClient request(string line, TcpClient before = null)
         {
+            if (before != null) read(before, 12);
             var c = new TcpClient("127.0.0.1", 15222);
             byte[] b = Encoding.ASCII.GetBytes(line + "\n");
             c.GetStream().Write(b, 0, b.Length);
@@ -94,11 +96,14 @@ namespace alvoLin.Tests
         public void APlainTunnelPassesTheBytesAsTheyAre()
         {
             using (var run = connected())
-            using (var tunnel = request("tunnel " + jid + " vnc plain"))
             {
-                Assert.Equal("RFB 003.008\n", Encoding.ASCII.GetString(read(tunnel, 12)));
-                tunnel.GetStream().Write(Encoding.ASCII.GetBytes("hi"), 0, 2);
-                Assert.Equal("hi", Encoding.ASCII.GetString(read(tunnel, 2)));
+                using (var tunnel = request("tunnel " + jid + " vnc plain"))
+                {
+                    Assert.Equal("RFB 003.008\n", Encoding.ASCII.GetString(read(tunnel, 12)));
+                    tunnel.GetStream().Write(Encoding.ASCII.GetBytes("hi"), 0, 2);
+                    Assert.Equal("hi", Encoding.ASCII.GetString(read(tunnel, 2)));
+                }
+                run.WaitFor("poller stop");
             }
         }
 
@@ -109,9 +114,12 @@ namespace alvoLin.Tests
             try
             {
                 using (var run = connected(s => { s.SetRDPServerEnabled(true); s.SetRDPSearchPort(FlowTests.Port(rdp)); }))
-                using (var tunnel = request("tunnel " + jid + " rdp plain"))
                 {
-                    Assert.Equal("RDP here", Encoding.ASCII.GetString(read(tunnel, 8)));
+                    using (var tunnel = request("tunnel " + jid + " rdp plain"))
+                    {
+                        Assert.Equal("RDP here", Encoding.ASCII.GetString(read(tunnel, 8)));
+                    }
+                    run.WaitFor("poller stop");
                 }
             }
             finally
@@ -125,10 +133,9 @@ namespace alvoLin.Tests
         {
             const string other = "user@mail.example/alvoLin.ipad.2";
             using (var run = connected())
-            using (var first = request("tunnel " + jid + " vnc plain"))
             {
-                read(first, 12);
-                using (var second = request("tunnel " + other + " vnc plain"))
+                using (var first = request("tunnel " + jid + " vnc plain"))
+                using (var second = request("tunnel " + other + " vnc plain", first))
                 {
                     read(second, 12);
                     run.Connection().SendAppList(new[] { new AvailableApplication("Mail", "mail.exe", "C:\\Mail") });
@@ -136,6 +143,7 @@ namespace alvoLin.Tests
                     Assert.Contains("app list for " + jid + ":", text);
                     Assert.Contains("app list for " + other + ":", text);
                 }
+                run.WaitFor("poller stop");
             }
         }
 
