@@ -121,6 +121,30 @@ namespace alvoLin.Tests
         }
 
         [Fact]
+        public void ATakenRunPortStartsTheVNCServerElsewhereWithAWarning()
+        {
+            var taken = new TcpListener(IPAddress.Any, 0);
+            taken.Start();
+            try
+            {
+                using (var run = Configured("user@mail.example", "secret", true, s => s.SetRunPort(Port(taken))))
+                {
+                    run.Connection().UserRequestedStateChange();
+                    WaitForState(run, ConnectionState.Connected);
+                    run.WaitFor("warning Failed to launch VNC server on user-defined port " + Port(taken));
+                    string started = run.WaitFor("vnc VNC server started on port ");
+                    int port = int.Parse(started.Substring(started.LastIndexOf(' ') + 1));
+                    Assert.NotEqual(Port(taken), port);
+                    Assert.True(Listening(port));
+                }
+            }
+            finally
+            {
+                taken.Stop();
+            }
+        }
+
+        [Fact]
         public void SearchModeFindsTheVNCAndRDPServers()
         {
             using (var vnc = new Disposer(Server("RFB 003.008\n")))
