@@ -114,8 +114,11 @@ namespace alvoLin.Tests
 
         public void Dispose()
         {
+            // the relay signs out on a thread of its own: its news must reach the clients before they go
             if (service.cm.getConnectionState() != alvoLin.ConnectionState.Disconnected)
                 service.cm.disconnect();
+            for (int i = 0; i < 100 && service.cm.getConnectionState() != alvoLin.ConnectionState.Disconnected; i++)
+                Thread.Sleep(100);
             foreach (var c in channels)
                 if (c != formUpdate) c.Close();
             try
