@@ -9,7 +9,6 @@ namespace Verifide.ServiceUtils
 {
     public enum RecoverAction
     {
-        None,
         Restart
     }
 
