@@ -1,6 +1,4 @@
 using System;
-using System.IO;
-using System.Net;
 using System.Threading;
 
 namespace alvoLin
@@ -10,7 +8,6 @@ namespace alvoLin
     /// </summary>
     public class MarketingReportManager
     {
-        private const string apiRoot = "https://analytics.example";
         private const string kReportMethod = "report";
 
         private string marketingID;
@@ -26,16 +23,8 @@ namespace alvoLin
             {
                 try
                 {
-                    HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(apiRoot + "/" + kReportMethod + "?mid="
-                        + Uri.EscapeDataString(marketingID) + "&event=" + Uri.EscapeDataString(eventName));
-                    request.KeepAlive = false;
-                    request.ContentType = "application/x-www-form-urlencoded";
-                    request.Method = "POST";
-                    request.ContentLength = 0;
-                    using (StreamReader responseStream = new StreamReader(request.GetResponse().GetResponseStream()))
-                    {
-                        responseStream.ReadToEnd();
-                    }
+                    ServerInfoManager.Post(kReportMethod, "mid=" + Uri.EscapeDataString(marketingID)
+                        + "&event=" + Uri.EscapeDataString(eventName));
                 }
                 catch (Exception) { }
             };

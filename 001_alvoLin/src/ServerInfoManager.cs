@@ -35,7 +35,7 @@ namespace alvoLin
        
         private const string apiRoot = "https://analytics.example";
         
-        private static void Post(string url, string parameters)
+        internal static void Post(string url, string parameters)
         {
             HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(apiRoot + "/" + url + "?" + parameters);
             request.KeepAlive = false;
