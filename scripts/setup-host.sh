@@ -9,7 +9,10 @@ if ! dpkg -s $pkgs >/dev/null 2>&1; then
 fi
 mkdir -p "$HOME/.mono/registry/CurrentUser/software/microsoft/windows/currentversion/run"
 mkdir -p /run/dbus
-[ -S /run/dbus/system_bus_socket ] || dbus-daemon --system --fork
+if ! pgrep -x dbus-daemon >/dev/null; then
+    rm -f /run/dbus/pid
+    dbus-daemon --system --fork
+fi
 ip link set lo multicast on
 if ! pgrep -x avahi-daemon >/dev/null; then
     printf '[server]\nallow-interfaces=lo\nuse-ipv6=no\n' > /tmp/avahi-loopback.conf
