@@ -23,14 +23,22 @@ namespace alvoLin.Tests
             }
         }
 
-        public static string Published()
+        /// <summary>
+        /// What avahi lists, once it lists each awaited text (avahi-publish takes a moment to register), or after 10 s.
+        /// </summary>
+        public static string Published(params string[] awaited)
         {
-            var psi = new ProcessStartInfo("avahi-browse", "-a -t -r -p -k") { UseShellExecute = false, RedirectStandardOutput = true };
-            using (var p = Process.Start(psi))
+            for (int i = 0; ; i++)
             {
-                string output = p.StandardOutput.ReadToEnd();
-                p.WaitForExit();
-                return output;
+                var psi = new ProcessStartInfo("avahi-browse", "-a -t -r -p -k") { UseShellExecute = false, RedirectStandardOutput = true };
+                using (var p = Process.Start(psi))
+                {
+                    string output = p.StandardOutput.ReadToEnd();
+                    p.WaitForExit();
+                    if (i == 50 || Array.TrueForAll(awaited, output.Contains))
+                        return output;
+                }
+                Thread.Sleep(200);
             }
         }
 
@@ -104,7 +112,7 @@ namespace alvoLin.Tests
                 for (int i = 0; i < 100 && run.updates.FindAll(u => u.StartsWith("status ")).Count < 5; i++) Thread.Sleep(100);
                 Assert.True(run.updates.FindAll(u => u.StartsWith("status ")).Count >= 5, string.Join(" | ", run.updates));
                 Assert.True(Listening(port));
-                string published = Published();
+                string published = Published("_rfb._tcp", "_alvolin._tcp");
                 Assert.Contains("_rfb._tcp", published);
                 Assert.Contains("_alvolin._tcp", published);
                 Assert.Contains("\"os=win\"", published);
@@ -160,7 +168,7 @@ namespace alvoLin.Tests
                 WaitForState(run, ConnectionState.Connected);
                 run.WaitFor("vnc Found VNC server on port " + Port(vnc.listener));
                 run.WaitFor("rdp RDP server running on port " + Port(rdp.listener));
-                string published = Published();
+                string published = Published("_rfb._tcp", "_rdp._tcp");
                 Assert.Contains("_rfb._tcp", published);
                 Assert.Contains("_rdp._tcp", published);
                 run.Connection().Disconnect();
@@ -186,7 +194,7 @@ namespace alvoLin.Tests
             {
                 run.Connection().UserRequestedStateChange();
                 WaitForState(run, ConnectionState.LocalConnected);
-                Assert.Contains("_rfb._tcp", Published());
+                Assert.Contains("_rfb._tcp", Published("_rfb._tcp"));
                 Assert.DoesNotContain("_alvolin._tcp", Published());
             }
         }
