@@ -16,5 +16,6 @@ fi
 ip link set lo multicast on
 if ! pgrep -x avahi-daemon >/dev/null; then
     printf '[server]\nallow-interfaces=lo\nuse-ipv6=no\n' > /tmp/avahi-loopback.conf
+    rm -f /run/avahi-daemon/pid
     avahi-daemon -D --no-rlimits -f /tmp/avahi-loopback.conf
 fi
