@@ -57,7 +57,7 @@ void Init(void_cb a, void_cb b, int2_cb c, str_cb d, status_cb e, strint_cb f, s
     get_router_mac = k; get_host_mac = l;
 }
 
-static void set_value(const char *value, const char *key)
+void SetValueForKey(const char *value, const char *key)
 {
     int free_slot = -1;
     pthread_mutex_lock(&lock);
@@ -72,8 +72,6 @@ static void set_value(const char *value, const char *key)
     }
     pthread_mutex_unlock(&lock);
 }
-
-void SetValueForKey(const char *value, const char *key) { set_value(value, key); }
 
 static const char *value_for(const char *key)
 {
@@ -96,7 +94,7 @@ static void logf_(const char *fmt, const char *a, const char *b)
 static void ask_mac(mac_cb cb, const char *key)
 {
     char *mac = cb ? cb() : NULL;
-    set_value(mac ? mac : "", key);
+    SetValueForKey(mac ? mac : "", key);
     logf_("libjingle: %s = %s", key, mac ? mac : "(unknown)");
     free(mac);
 }
