@@ -17,13 +17,13 @@ namespace alvoLinService
 
         private ConnectionManager cm;
 
-        // Remembers whether the user was connected when the computer suspended/slept. If it is Connected, the connection is re-established on Resume. 
+        // Remembers whether the user was connected when the computer suspended/slept. If it is SignedIn, the connection is re-established on Resume. 
         private ConnectionTarget savedConnectionTarget;
 
         public SystemEventListener(ConnectionManager connectionManager)
         {
             cm = connectionManager;
-            // Starting at Disconnected means a wake without an earlier drop on suspend never
+            // Starting at SignedOut means a wake without an earlier drop on suspend never
             // starts a connection.
             savedConnectionTarget = ConnectionTarget.SignedOut;
             InitializeComponent();
@@ -54,8 +54,8 @@ namespace alvoLinService
         //flag for application suspend, save connection state
         private void PowerMode_Suspend()
         {
-            // The connection is dropped and remembered only when both target and state are
-            // Connected. A pending connection is left alone.
+            // The connection is dropped and remembered only when the target is SignedIn and the
+            // state Connected. A pending connection is left alone.
             if (cm.getConnectionTarget() == ConnectionTarget.SignedIn
                 && cm.getConnectionState() == ConnectionState.Connected)
             {
@@ -70,7 +70,7 @@ namespace alvoLinService
         {
             if (savedConnectionTarget == ConnectionTarget.SignedIn)
             {
-                // The restore call is made only while the target is still Disconnected, so a
+                // The restore call is made only while the target is still SignedOut, so a
                 // connection already requested again is not touched.
                 if (cm.getConnectionTarget() == ConnectionTarget.SignedOut)
                 {

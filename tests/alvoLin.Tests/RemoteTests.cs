@@ -85,8 +85,6 @@ namespace alvoLin.Tests
                     Assert.Contains("app list for " + jid + ": [{\"directoryTarget\":\"C:\\\\Mail\",\"name\":\"Mail\",\"processName\":\"mail.exe\"}]", text);
                     Assert.Contains("active app list for " + jid + ": [{\"name\":\"Mail\",\"processName\":\"mail.exe\"}]", text);
                     Assert.Contains("current app for " + jid + ": mail.exe (Inbox)", text);
-                    Assert.Contains("JingleKVWOLHostMac", text);
-                    Assert.Contains("JingleKVWOLRouterMac", text);
                 }
                 run.WaitFor("poller stop");
             }

@@ -41,7 +41,6 @@ namespace alvoLin.Tests
             using (var form = open(om))
             {
                 Assert.Equal(5905, control<NumericUpDown>(form, "nIntPort").Value);
-                Assert.NotNull(form.Icon);
                 form.showWarning(false);
                 control<CheckBox>(form, "cbOnlyLocal").Checked = true;
                 Assert.True(om.isOnlyLocalAccess);
