@@ -34,13 +34,29 @@ namespace alvoLinService
                 {
                     if (((ICommunicationObject)callback).State == CommunicationState.Opened)
                     {
-                        callback.OnServiceClose();
+                        send(callback, c => c.OnServiceClose());
                     }
                     else
                     {
                         statusSub.Remove(callback);
                     }
                 });
+            }
+        }
+
+        /// <summary>
+        /// Makes one call to a subscriber. On Mono a client that goes without Unsubscribe leaves its channel
+        /// Opened, and only the call fails: that subscriber is dropped by reference, as its proxy equals nothing.
+        /// </summary>
+        private void send(StatusUpdateCallback callback, Action<StatusUpdateCallback> call)
+        {
+            try
+            {
+                call(callback);
+            }
+            catch (Exception e) when (e is CommunicationException || e is ObjectDisposedException)
+            {
+                statusSub.RemoveAll(c => ReferenceEquals(c, callback));
             }
         }
 
@@ -471,7 +487,7 @@ namespace alvoLinService
                 lock (statusSub)
                 {
                     StatusUpdateCallback callback = OperationContext.Current.GetCallbackChannel<StatusUpdateCallback>();
-                    if (!statusSub.Contains(callback))
+                    if (!statusSub.Exists(c => ((IContextChannel)c).SessionId == OperationContext.Current.SessionId))
                         statusSub.Add(callback);
                 }
                 return true;
@@ -569,7 +585,7 @@ namespace alvoLinService
                 {
                     if (((ICommunicationObject)callback).State == CommunicationState.Opened)
                     {
-                        callback.OnStatusUpdate();
+                        send(callback, c => c.OnStatusUpdate());
                     }
                     else
                     {
@@ -591,7 +607,7 @@ namespace alvoLinService
                 {
                     if (((ICommunicationObject)callback).State == CommunicationState.Opened)
                     {
-                        callback.ShowWarning(warning);
+                        send(callback, c => c.ShowWarning(warning));
                     }
                     else
                     {
@@ -613,7 +629,7 @@ namespace alvoLinService
                 {
                     if (((ICommunicationObject)callback).State == CommunicationState.Opened)
                     {
-                        callback.ShowInformation(information);
+                        send(callback, c => c.ShowInformation(information));
                     }
                     else
                     {
@@ -635,7 +651,7 @@ namespace alvoLinService
                 {
                     if (((ICommunicationObject)callback).State == CommunicationState.Opened)
                     {
-                        callback.ShowError(error);
+                        send(callback, c => c.ShowError(error));
                     }
                     else
                     {
@@ -683,7 +699,7 @@ namespace alvoLinService
                 {
                     if (((ICommunicationObject)callback).State == CommunicationState.Opened)
                     {
-                        callback.OnVNCUpdate(message);
+                        send(callback, c => c.OnVNCUpdate(message));
                     }
                     else
                     {
@@ -701,7 +717,7 @@ namespace alvoLinService
                 {
                     if (((ICommunicationObject)callback).State == CommunicationState.Opened)
                     {
-                        callback.OnRDPUpdate(message);
+                        send(callback, c => c.OnRDPUpdate(message));
                     }
                     else
                     {
@@ -719,7 +735,7 @@ namespace alvoLinService
                 {
                     if (((ICommunicationObject)callback).State == CommunicationState.Opened)
                     {
-                        callback.AppPollerStart(username, clientType, shouldStart);
+                        send(callback, c => c.AppPollerStart(username, clientType, shouldStart));
                     }
                     else
                     {
@@ -737,7 +753,7 @@ namespace alvoLinService
                 {
                     if (((ICommunicationObject)callback).State == CommunicationState.Opened)
                     {
-                        callback.AppPollerStop();
+                        send(callback, c => c.AppPollerStop());
                     }
                     else
                     {
@@ -759,7 +775,7 @@ namespace alvoLinService
                 {
                     if (((ICommunicationObject)callback).State == CommunicationState.Opened)
                     {
-                        callback.RunProgram(program);
+                        send(callback, c => c.RunProgram(program));
                     }
                     else
                     {
@@ -777,7 +793,7 @@ namespace alvoLinService
                 {
                     if (((ICommunicationObject)callback).State == CommunicationState.Opened)
                     {
-                        callback.ForceAvailableUpdate(jid);
+                        send(callback, c => c.ForceAvailableUpdate(jid));
                     }
                     else
                     {

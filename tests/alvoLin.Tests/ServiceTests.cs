@@ -1,5 +1,7 @@
 using System.IO;
+using System.ServiceModel;
 using alvoLin;
+using midaNix.ConnectionService;
 using Xunit;
 
 namespace alvoLin.Tests
@@ -50,6 +52,22 @@ namespace alvoLin.Tests
                 run.WaitFor("vnc ");
                 run.WaitFor("rdp ");
                 Assert.Equal(ConnectionState.Disconnected, connection.GetConnectionState());
+            }
+        }
+
+        [Fact]
+        public void ASubscriberGoneWithoutUnsubscribeLeavesADisconnectToTheOthers()
+        {
+            using (var run = FlowTests.Configured("user@mail.example", "secret", true))
+            {
+                var gone = new DuplexChannelFactory<FormUpdateContract>(run, new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:9033/FormUpdateService").CreateChannel();
+                gone.Subscribe();
+                ((ICommunicationObject)gone).Abort();
+                run.Connection().UserRequestedStateChange();
+                FlowTests.WaitForState(run, ConnectionState.Connected);
+                run.Connection().UserRequestedStateChange();
+                FlowTests.WaitForState(run, ConnectionState.Disconnected);
+                run.WaitFor("status Disconnected");
             }
         }
 
