@@ -138,38 +138,50 @@ namespace Deusty.Net
 
         /// <summary>
         /// Reads length bytes, or with -1 whatever has arrived, and raises DidRead with them.
-        /// The peer's close raises DidClose instead.
+        /// The peer's close raises DidClose instead. No thread is held while the bytes are awaited.
         /// </summary>
         public void Read(int length, long tag)
         {
-            ThreadPool.QueueUserWorkItem(delegate
+            receive(new byte[length < 0 ? 65536 : length], 0, length, tag);
+        }
+
+        private void receive(byte[] buffer, int got, int length, long tag)
+        {
+            try
             {
-                byte[] buffer = new byte[length < 0 ? 65536 : length];
-                int got = 0;
-                try
+                socket.BeginReceive(buffer, got, buffer.Length - got, SocketFlags.None, result =>
                 {
-                    do
+                    int n = 0;
+                    try
                     {
-                        int n = socket.Receive(buffer, got, buffer.Length - got, SocketFlags.None);
-                        if (n == 0) break;
-                        got += n;
-                    } while (length >= 0 && got < length);
-                }
-                catch (Exception)
-                {
-                }
-                if (got == 0 || (length >= 0 && got < length))
-                {
-                    Close();
-                    return;
-                }
-                byte[] data = new byte[got];
-                Array.Copy(buffer, data, got);
-                lock (callbackLock)
-                {
-                    if (DidRead != null) DidRead(this, data, tag);
-                }
-            });
+                        n = socket.EndReceive(result);
+                    }
+                    catch (Exception)
+                    {
+                    }
+                    got += n;
+                    if (n > 0 && length >= 0 && got < length)
+                    {
+                        receive(buffer, got, length, tag);
+                        return;
+                    }
+                    if (got == 0 || (length >= 0 && got < length))
+                    {
+                        Close();
+                        return;
+                    }
+                    byte[] data = new byte[got];
+                    Array.Copy(buffer, data, got);
+                    lock (callbackLock)
+                    {
+                        if (DidRead != null) DidRead(this, data, tag);
+                    }
+                }, null);
+            }
+            catch (Exception)
+            {
+                Close();
+            }
         }
 
         public void Write(byte[] data, int timeout, long tag)

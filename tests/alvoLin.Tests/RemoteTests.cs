@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -39,6 +40,14 @@ namespace alvoLin.Tests
                 got += n;
             }
             return buffer;
+        }
+
+        static int busyWorkers()
+        {
+            int max, available, io;
+            ThreadPool.GetMaxThreads(out max, out io);
+            ThreadPool.GetAvailableThreads(out available, out io);
+            return max - available;
         }
 
         static AESCTREncryptor peerCipher()
@@ -91,16 +100,21 @@ namespace alvoLin.Tests
         }
 
         [Fact]
-        public void APlainTunnelPassesTheBytesAsTheyAre()
+        public void PlainTunnelsHeldOpenGreetAtOnceAndPassTheBytesAsTheyAre()
         {
             using (var run = connected())
             {
-                using (var tunnel = request("tunnel " + jid + " vnc plain"))
-                {
-                    Assert.Equal("RFB 003.008\n", Encoding.ASCII.GetString(read(tunnel, 12)));
-                    tunnel.GetStream().Write(Encoding.ASCII.GetBytes("hi"), 0, 2);
-                    Assert.Equal("hi", Encoding.ASCII.GetString(read(tunnel, 2)));
-                }
+                int busy = busyWorkers();
+                var held = new List<TcpClient>();
+                for (int i = 0; i < 6; i++)
+                    held.Add(request("tunnel " + jid + " vnc plain", held.Count > 0 ? held[held.Count - 1] : null));
+                var tunnel = held[held.Count - 1];
+                Assert.Equal("RFB 003.008\n", Encoding.ASCII.GetString(read(tunnel, 12)));
+                // tunnels held open while they wait for bytes hold no pool thread, which others wait for
+                Assert.True(busyWorkers() - busy < held.Count);
+                tunnel.GetStream().Write(Encoding.ASCII.GetBytes("hi"), 0, 2);
+                Assert.Equal("hi", Encoding.ASCII.GetString(read(tunnel, 2)));
+                held.ForEach(t => t.Close());
                 run.WaitFor("poller stop");
             }
         }
