@@ -1,6 +1,7 @@
 // Stand-in for Mono.Zeroconf (Debian's crashes the process under Mono here, NuGet serves none):
 // the members that alvoLin's ServicePublisher calls. A registration is an avahi-publish process
-// that keeps the service published until Dispose.
+// that keeps the service published until Dispose, or until this process ends: a shell ends it
+// when the pipe on its standard input, which only this process writes, closes.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -29,14 +30,16 @@ namespace Mono.Zeroconf
 
         public void Register()
         {
-            ProcessStartInfo psi = new ProcessStartInfo("avahi-publish");
+            ProcessStartInfo psi = new ProcessStartInfo("sh");
             psi.UseShellExecute = false;
+            psi.RedirectStandardInput = true;
             psi.Arguments = "-s " + quote(Name) + " " + RegType + " " + UPort;
             if (ReplyDomain != null && ReplyDomain != "local.")
                 psi.Arguments = "-d " + quote(ReplyDomain) + " " + psi.Arguments;
             if (TxtRecord != null)
                 foreach (string item in TxtRecord.items)
                     psi.Arguments += " " + quote(item);
+            psi.Arguments = "-c " + quote("avahi-publish \"$@\" & cat > /dev/null; kill $!") + " avahi-publish " + psi.Arguments;
             publisher = Process.Start(psi);
         }
 
@@ -49,7 +52,7 @@ namespace Mono.Zeroconf
         {
             if (publisher != null && !publisher.HasExited)
             {
-                publisher.Kill();
+                publisher.StandardInput.Close();
                 publisher.WaitForExit();
             }
             publisher = null;
