@@ -474,75 +474,152 @@ namespace alvoLin
 
         public void discoveredServices(List<Service> discoveredServicesList)
         {
-            //remember last results in case they have gone away
-            Service prevVNCService = discoveredVNCService;
-            Service prevRDPService = discoveredRDPService;
-            discoveredVNCService = null;
-            discoveredRDPService = null;
-
-            logger.Log("Services discovered: " + discoveredServicesList.Count);
-            foreach (Service discoveredService in discoveredServicesList)
+            lock (cmLock)
             {
-                if (discoveredService.serviceType == ServiceType.ServiceTypeVNC)
-                {
-                    discoveredVNCService = currentVNCService = discoveredService;
-                    logger.Log("VNCservice set to current");
-                }
-                else if (discoveredService.serviceType == ServiceType.ServiceTypeRDP)
-                {
-                    discoveredRDPService = currentRDPService = discoveredService;
-                    logger.Log("RDPservice set to current");
-                }
-                else if (discoveredService.serviceType == ServiceType.ServiceTypeSSH)
-                {
-                    logger.Log("SSH service found");
-                }
-                else if (discoveredService.serviceType == ServiceType.ServiceTypealvoLin)
-                {
-                    logger.Log("alvoLin service found. But we're doing nothing about it.");
-                }
-            }
+                //remember last results in case they have gone away
+                Service prevVNCService = discoveredVNCService;
+                Service prevRDPService = discoveredRDPService;
+                discoveredVNCService = null;
+                discoveredRDPService = null;
 
-            logger.Log(((currentVNCService != null) ? "valid" : "invalid") + " VNC service");
-            logger.Log(((currentRDPService != null) ? "valid" : "invalid") + " RDP service");
-
-            if (this.currentState == ConnectionState.ServiceSearch)
-            {
-                if (currentVNCService != null || currentRDPService != null)
+                logger.Log("Services discovered: " + discoveredServicesList.Count);
+                foreach (Service discoveredService in discoveredServicesList)
                 {
-                    // WindowsFirewallManager is a singleton because
-                    // WindowsFirewallHelper was throwing exceptions for multiple uses of TcpProtocol
-                    try
+                    if (discoveredService.serviceType == ServiceType.ServiceTypeVNC)
                     {
-                        WindowsFirewallManager.addFirewallException();
+                        discoveredVNCService = currentVNCService = discoveredService;
+                        logger.Log("VNCservice set to current");
                     }
-                    catch (Exception ex)
+                    else if (discoveredService.serviceType == ServiceType.ServiceTypeRDP)
                     {
-                        logger.Log("Error on adding firewall exception."
-                            + "\nException: " + ex.Message + "\nStack Trace:" + ex.StackTrace);
-                        connectForm.showError("Firewall exception could not be added. "
-                            + "You will need to either manually add an exception or "
-                            + "disable the firewall to use local network discovery.");
+                        discoveredRDPService = currentRDPService = discoveredService;
+                        logger.Log("RDPservice set to current");
                     }
-                    if (currentVNCService != null)
+                    else if (discoveredService.serviceType == ServiceType.ServiceTypeSSH)
                     {
-                        var dict = new Dictionary<string, string>();
-                        dict["os"] = "win";
-                        sp.StartPublishing(currentVNCService, dict);
+                        logger.Log("SSH service found");
                     }
-                    if (currentRDPService != null)
+                    else if (discoveredService.serviceType == ServiceType.ServiceTypealvoLin)
                     {
-                        var dict = new Dictionary<string, string>();
-                        dict["os"] = "win";
-                        sp.StartPublishing(currentRDPService, dict);
+                        logger.Log("alvoLin service found. But we're doing nothing about it.");
                     }
-                    if (!om.isOnlyLocalAccess)
+                }
+
+                logger.Log(((currentVNCService != null) ? "valid" : "invalid") + " VNC service");
+                logger.Log(((currentRDPService != null) ? "valid" : "invalid") + " RDP service");
+
+                if (this.currentState == ConnectionState.ServiceSearch)
+                {
+                    if (currentVNCService != null || currentRDPService != null)
                     {
-                        jingleLogin();
+                        // WindowsFirewallManager is a singleton because
+                        // WindowsFirewallHelper was throwing exceptions for multiple uses of TcpProtocol
+                        try
+                        {
+                            WindowsFirewallManager.addFirewallException();
+                        }
+                        catch (Exception ex)
+                        {
+                            logger.Log("Error on adding firewall exception."
+                                + "\nException: " + ex.Message + "\nStack Trace:" + ex.StackTrace);
+                            connectForm.showError("Firewall exception could not be added. "
+                                + "You will need to either manually add an exception or "
+                                + "disable the firewall to use local network discovery.");
+                        }
+                        if (currentVNCService != null)
+                        {
+                            var dict = new Dictionary<string, string>();
+                            dict["os"] = "win";
+                            sp.StartPublishing(currentVNCService, dict);
+                        }
+                        if (currentRDPService != null)
+                        {
+                            var dict = new Dictionary<string, string>();
+                            dict["os"] = "win";
+                            sp.StartPublishing(currentRDPService, dict);
+                        }
+                        if (!om.isOnlyLocalAccess)
+                        {
+                            jingleLogin();
+                        }
+                        else
+                        {
+                            connected();
+                        }
+                        if (!om.shouldRunVNCServer && om.vncServerEnabled)
+                        {
+                            if (currentVNCService == null)
+                            {
+                                settingsForm.serverNotFound(om.vncSearchPort);
+                            }
+                            else
+                            {
+                                settingsForm.serverFound(om.vncSearchPort);
+                            }
+                        }
+                        if (om.rdpServerEnabled)
+                        {
+                            if (currentRDPService == null)
+                            {
+                                settingsForm.updateRDPServerStatusLabel("RDP server not running");
+                            }
+                            else
+                            {
+                                settingsForm.updateRDPServerStatusLabel("RDP server running on port " + currentRDPService.port);
+                            }
+                        }
                     }
                     else
                     {
-                        connected();
+                        logger.Log("null vnc & rdp service");
+                        // go to error state if we're looking for these servies and they're not 
+                        // there.  Note that these go back to default-the class needs to know if it's
+                        // looking for the services or not.
+                        if (discoveredVNCService == null && om.vncServerEnabled)
+                        {
+                            fail(FailureState.VNCNotFoundError);
+                        }
+                        else if (discoveredRDPService == null && om.rdpServerEnabled)
+                        {
+                            retry(FailureState.RDPNotFoundError);
+                            doDelayedServiceSearch();
+                        }
+                    }
+                }
+                else if (currentState == ConnectionState.Connected)
+                {
+                    // if one is missing but was there before.
+                    if (
+                        ((prevRDPService != null) && (discoveredRDPService == null))
+                        || ((prevRDPService == null) && (discoveredRDPService != null))
+                        || ((prevVNCService == null) && (discoveredVNCService != null))
+                        || ((prevVNCService != null) && (discoveredVNCService == null))
+                       )
+                    // Tell the service to set the JingleKVServiceName so the web branch knows what's available to connect to.
+                    {
+                        string serviceName = "";
+                        List<string> servicesChecked = new List<string>();
+                        if (discoveredVNCService != null)
+                        {
+                            servicesChecked.Add("vnc");
+                        }
+                        if (discoveredRDPService != null)
+                        {
+                            servicesChecked.Add("rdp");
+                        }
+                        serviceName = String.Join(",", servicesChecked.ToArray());
+                        jc.SetValueForKey(serviceName, "JingleKVServiceName");
+                        currentRDPService = discoveredRDPService;
+                        currentVNCService = discoveredVNCService;
+                    
+                        if (currentVNCService != null)
+                        {
+                            jc.SetPortForServiceTypeWithDelegateID((int)tunnelListener.port, JingleConstants.JingleServiceType.JingleServiceTypeVNC, globalDelegateId);
+                        }
+                        if (currentRDPService != null)
+                        {
+                            jc.SetPortForServiceTypeWithDelegateID(currentRDPService.port, JingleConstants.JingleServiceType.JingleServiceTypeRDP, globalDelegateId);
+                        }
                     }
                     if (!om.shouldRunVNCServer && om.vncServerEnabled)
                     {
@@ -566,82 +643,8 @@ namespace alvoLin
                             settingsForm.updateRDPServerStatusLabel("RDP server running on port " + currentRDPService.port);
                         }
                     }
+                    doDelayedServiceSearch();
                 }
-                else
-                {
-                    logger.Log("null vnc & rdp service");
-                    // go to error state if we're looking for these servies and they're not 
-                    // there.  Note that these go back to default-the class needs to know if it's
-                    // looking for the services or not.
-                    if (discoveredVNCService == null && om.vncServerEnabled)
-                    {
-                        fail(FailureState.VNCNotFoundError);
-                    }
-                    else if (discoveredRDPService == null && om.rdpServerEnabled)
-                    {
-                        retry(FailureState.RDPNotFoundError);
-                        doDelayedServiceSearch();
-                    }
-                }
-            }
-            else if (currentState == ConnectionState.Connected)
-            {
-                // if one is missing but was there before.
-                if (
-                    ((prevRDPService != null) && (discoveredRDPService == null))
-                    || ((prevRDPService == null) && (discoveredRDPService != null))
-                    || ((prevVNCService == null) && (discoveredVNCService != null))
-                    || ((prevVNCService != null) && (discoveredVNCService == null))
-                   )
-                // Tell the service to set the JingleKVServiceName so the web branch knows what's available to connect to.
-                {
-                    string serviceName = "";
-                    List<string> servicesChecked = new List<string>();
-                    if (discoveredVNCService != null)
-                    {
-                        servicesChecked.Add("vnc");
-                    }
-                    if (discoveredRDPService != null)
-                    {
-                        servicesChecked.Add("rdp");
-                    }
-                    serviceName = String.Join(",", servicesChecked.ToArray());
-                    jc.SetValueForKey(serviceName, "JingleKVServiceName");
-                    currentRDPService = discoveredRDPService;
-                    currentVNCService = discoveredVNCService;
-                    
-                    if (currentVNCService != null)
-                    {
-                        jc.SetPortForServiceTypeWithDelegateID((int)tunnelListener.port, JingleConstants.JingleServiceType.JingleServiceTypeVNC, globalDelegateId);
-                    }
-                    if (currentRDPService != null)
-                    {
-                        jc.SetPortForServiceTypeWithDelegateID(currentRDPService.port, JingleConstants.JingleServiceType.JingleServiceTypeRDP, globalDelegateId);
-                    }
-                }
-                if (!om.shouldRunVNCServer && om.vncServerEnabled)
-                {
-                    if (currentVNCService == null)
-                    {
-                        settingsForm.serverNotFound(om.vncSearchPort);
-                    }
-                    else
-                    {
-                        settingsForm.serverFound(om.vncSearchPort);
-                    }
-                }
-                if (om.rdpServerEnabled)
-                {
-                    if (currentRDPService == null)
-                    {
-                        settingsForm.updateRDPServerStatusLabel("RDP server not running");
-                    }
-                    else
-                    {
-                        settingsForm.updateRDPServerStatusLabel("RDP server running on port " + currentRDPService.port);
-                    }
-                }
-                doDelayedServiceSearch();
             }
         }
 
@@ -764,7 +767,7 @@ namespace alvoLin
 
         public void OnTunnelAccepted(string jid, int delegateID)
         {
-            string type = Regex.Match(jid, om.username + "/alvoLin\\.([A-Za-z]+)\\..+").Groups[1].Value;
+            string type = Regex.Match(jid, Regex.Escape(om.username) + "/alvoLin\\.([A-Za-z]+)\\..+").Groups[1].Value;
             if (type == "")
                 type = "unknown";
             appPoller.Start(om.username, type, om.analyticsEnabled.GetValueOrDefault() && om.analyticsEnabled.HasValue);

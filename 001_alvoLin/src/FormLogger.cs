@@ -13,7 +13,7 @@ namespace alvoLin
 
         public void Log(string newtxt)
         {
-            string datestr = string.Format("{0:yyyy-dd-MM HH:mm:ss}", DateTime.Now);
+            string datestr = string.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now);
             // A message containing a blank line gets an extra line break after it, leaving a gap
             // before the next entry.
             logtxt += "[" + datestr + "]: " + newtxt + "\r\n" +

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Threading;
 
 namespace alvoLin
 {
@@ -70,10 +71,7 @@ namespace alvoLin
                     discoveredServicesList.Add(sv);
                 }
             }
-            // This increment and check are outside the lock, so the callback can be reached only
-            // if replies arrive in a way that keeps the count exact.
-            respondedServiceCount++;
-            if (respondedServiceCount == requestedServiceCount && theDelegate != null)
+            if (Interlocked.Increment(ref respondedServiceCount) == requestedServiceCount && theDelegate != null)
             {
                 lock (discoveredServicesListLock)
                 {

@@ -29,9 +29,11 @@ namespace alvoLin
 
         public void startFindingService()
         {
+            TcpClient tcp = new TcpClient();
+            // a service that waits for the client to speak first must not hold the search
+            tcp.ReceiveTimeout = 5000;
             try
             {
-                TcpClient tcp = new TcpClient();
                 tcp.Connect(new IPEndPoint(IPAddress.Loopback, portToConnect));
 
                 #region Test the protocol and determine whether a local service is running
@@ -82,6 +84,10 @@ namespace alvoLin
             catch (Exception e)
             {
                 didFindService = false;
+            }
+            finally
+            {
+                tcp.Close();
             }
 
             theDelegate.networkServiceWasFound(serviceType, portToConnect, IPAddress.Loopback.ToString(), didFindService);

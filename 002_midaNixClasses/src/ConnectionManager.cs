@@ -242,12 +242,12 @@ namespace midaNix.Classes
                    ConnectForm.theForm.isQuitting == false)
             {
                 Thread.Sleep(1000);
-                --timeLeftUntilReconnect_;
-                if (timeLeftUntilReconnect_ > 0)
+                int timeLeft = Interlocked.Decrement(ref timeLeftUntilReconnect_);
+                if (timeLeft > 0)
                 {
                     theDelegate_.connectionStateChanged();
                 }
-                else if (timeLeftUntilReconnect_ == 0)
+                else if (timeLeft == 0)
                 {
                     connect();
                 }

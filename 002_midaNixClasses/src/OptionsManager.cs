@@ -142,6 +142,7 @@ namespace midaNix.Classes
                 optionsSerializer.loadBoolForKey(ref this.shouldSkipLocalPortSearch, kShouldSkipLocalPortSearch);
                 optionsSerializer.loadBoolForKey(ref this.shouldRememberPassword, kShouldRememberPassword);
                 optionsSerializer.loadBoolForKey(ref this.isEncryptionEnabled, kEncryptionKey);
+                optionsSerializer.loadBoolForKey(ref this.isServiceEnabled, kServiceKey);
                 optionsSerializer.loadBoolForKey(ref this.isUpdateEnabled, kUpdateKey);
 
                 //load Services port numbers

@@ -22,12 +22,14 @@ namespace midaNix.Classes
         public Object objectForKey(string key)
         {
             // open registry key
-            RegistryKey rk = Registry.CurrentUser.OpenSubKey(registryPath);
-            if (rk == null)
+            using (RegistryKey rk = Registry.CurrentUser.OpenSubKey(registryPath))
             {
-                return null;
+                if (rk == null)
+                {
+                    return null;
+                }
+                return rk.GetValue(key);
             }
-            return rk.GetValue(key);
         }
 
         public void loadBoolForKey(ref Boolean b, string key)
@@ -84,8 +86,10 @@ namespace midaNix.Classes
 
         void saveObjectForKey(Object obj, String key)
         {
-            RegistryKey rk = Registry.CurrentUser.CreateSubKey(registryPath);
-            rk.SetValue(key, obj);
+            using (RegistryKey rk = Registry.CurrentUser.CreateSubKey(registryPath))
+            {
+                rk.SetValue(key, obj);
+            }
         }
 
         public void saveBoolForKey(Boolean b, String key)
@@ -107,29 +111,31 @@ namespace midaNix.Classes
         ////////////////////////////////////////////////
         public Boolean isSetToAutoStart()
         {
-            RegistryKey rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run");
+            using (RegistryKey rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run"))
+            {
+                object val = rk.GetValue(AppMetadataManager.sharedAppMetadataManager.appBinaryName);
 
-            object val = rk.GetValue(AppMetadataManager.sharedAppMetadataManager.appBinaryName);
-
-            return (val != null);
+                return (val != null);
+            }
         }
 
         public void setAutoStart(Boolean isEnable)
         {
 
-            RegistryKey rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
-
-            if (isEnable)
+            using (RegistryKey rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true))
             {
-                string path = '"' + Application.ExecutablePath.ToString() + "\" -autostart";
-
-                rk.SetValue(AppMetadataManager.sharedAppMetadataManager.appBinaryName, path);
-            }
-            else
-            {
-                if (rk.GetValue(AppMetadataManager.sharedAppMetadataManager.appBinaryName) != null)
+                if (isEnable)
                 {
-                    rk.DeleteValue(AppMetadataManager.sharedAppMetadataManager.appBinaryName, false);
+                    string path = '"' + Application.ExecutablePath.ToString() + "\" -autostart";
+
+                    rk.SetValue(AppMetadataManager.sharedAppMetadataManager.appBinaryName, path);
+                }
+                else
+                {
+                    if (rk.GetValue(AppMetadataManager.sharedAppMetadataManager.appBinaryName) != null)
+                    {
+                        rk.DeleteValue(AppMetadataManager.sharedAppMetadataManager.appBinaryName, false);
+                    }
                 }
             }
         }

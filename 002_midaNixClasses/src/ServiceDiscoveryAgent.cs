@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Net.Sockets;
+using System.Threading;
 
 
 namespace midaNix.Classes
@@ -62,11 +63,13 @@ namespace midaNix.Classes
                 aService.port = port;
                 aService.serviceType = serviceType;
 
-                discoveredServicesList.Add(aService);
+                lock (discoveredServicesList)
+                {
+                    discoveredServicesList.Add(aService);
+                }
             }
 
-            respondedServiceCount++;
-            if (respondedServiceCount == requestedServiceCount && theDelegate != null)
+            if (Interlocked.Increment(ref respondedServiceCount) == requestedServiceCount && theDelegate != null)
             {
                 theDelegate.discoveredServices(discoveredServicesList);
             }

@@ -571,9 +571,8 @@ namespace midaNix.Classes
             // NumericUpDown.Value throws if the stored port is outside 0 to 65535.
             nIntPort.Value = om.vncSearchPort;
             // Each Checked or Value assignment below fires its change handler when the value
-            // differs. Those handlers write the value back to the options and can show the warning
-            // again.
-            lWarning.Visible = false;
+            // differs. Those handlers write the value back to the options and show the warning,
+            // which is hidden again once all are loaded.
             lVersion.Text = AppMetadataManager.sharedAppMetadataManager.version;
             cbAutoManageVNCPassword.Checked = om.autoManageVNCPassword;
             cbKeepRunning.Checked = om.keepRunning;
@@ -598,6 +597,7 @@ namespace midaNix.Classes
             // The stored method is an index into the list: 0 is HTTPS, 1 is HTTP, 2 is XMPP.
             // Reordering the items changes the meaning of saved values.
             cbGoogleConnectionMethod.SelectedIndex = om.googleConnectionMethod;
+            lWarning.Visible = false;
         }
 
         public void updateVNCPasswordTextBox()

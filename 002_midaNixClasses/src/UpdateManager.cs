@@ -9,7 +9,7 @@ namespace midaNix.Classes
 {
     class UpdateManager
     {
-        public const String UpdateCheckUrl = "http://updates.example/updateCheck.php?os=win";
+        public const String UpdateCheckUrl = "https://updates.example/updateCheck.php?os=win";
 
         public static readonly UpdateManager sharedUpdateManager = new UpdateManager();
         public delegate void UpdateAvailableDelegate(UpdateData updateData);
@@ -49,13 +49,14 @@ namespace midaNix.Classes
 
         private void RespCallback(IAsyncResult asyncResult)
         {
+            HttpWebResponse resp = null;
             try
             {
                 //Get the State object and the HttpWebRequest from it.
                 UpdateRequestState rs = (UpdateRequestState)asyncResult.AsyncState;
                 WebRequest req = rs.request;
                 //  End the Asynchronous response and get the actual resonse object
-                HttpWebResponse resp = (HttpWebResponse)req.EndGetResponse(asyncResult);
+                resp = (HttpWebResponse)req.EndGetResponse(asyncResult);
                 //  Start reading data from the response stream.
                 StringBuilder sb = new StringBuilder();
                 Byte[] readBuff = new Byte[8192];
@@ -95,6 +96,13 @@ namespace midaNix.Classes
             }
             catch (Exception e)
             {
+            }
+            finally
+            {
+                if (resp != null)
+                {
+                    resp.Close();
+                }
             }
         }
 

@@ -62,10 +62,13 @@ namespace alvoLinService
 
         public bool countCallbacks()
         {
-            return statusSub.TrueForAll(callback =>
+            lock (statusSub)
             {
-                return (((ICommunicationObject)callback).State != CommunicationState.Opened);
-            });
+                return statusSub.TrueForAll(callback =>
+                {
+                    return (((ICommunicationObject)callback).State != CommunicationState.Opened);
+                });
+            }
         }
 
         /// <summary>

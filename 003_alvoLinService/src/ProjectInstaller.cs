@@ -28,8 +28,10 @@ namespace alvoLinService
 
         private void serviceInstaller1_AfterInstall(object sender, InstallEventArgs e)
         {
-            ServiceController service = new ServiceController(serviceInstaller1.ServiceName);
-            service.Start();
+            using (ServiceController service = new ServiceController(serviceInstaller1.ServiceName))
+            {
+                service.Start();
+            }
         }
 
     }

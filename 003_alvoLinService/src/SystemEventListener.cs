@@ -76,6 +76,7 @@ namespace alvoLinService
                 {
                     cm.userRequestedStateChange();
                 }
+                savedConnectionTarget = ConnectionTarget.SignedOut;
             }
         }
 

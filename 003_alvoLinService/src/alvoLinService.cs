@@ -260,15 +260,18 @@ namespace alvoLinService
         }
         public void LogInternal(string txt)
         {
-            string time = String.Format("{0:yyyy-dd-MM HH:mm:ss}", DateTime.Now);
-            logBuffer.Enqueue("[" + time + "]: " + txt + "\r\n" + (txt.Contains("\r\n\r\n") ? "\r\n" : ""));
-            if (logSize == MAX_LOG_SIZE)
+            string time = String.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now);
+            lock (logBuffer)
             {
-                logBuffer.Dequeue();
-            }
-            else
-            {
-                logSize++;
+                logBuffer.Enqueue("[" + time + "]: " + txt + "\r\n" + (txt.Contains("\r\n\r\n") ? "\r\n" : ""));
+                if (logSize == MAX_LOG_SIZE)
+                {
+                    logBuffer.Dequeue();
+                }
+                else
+                {
+                    logSize++;
+                }
             }
         }
 

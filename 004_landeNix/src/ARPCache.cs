@@ -112,8 +112,6 @@ namespace landeNix
         {
             EntriesByIp = new Dictionary<IPAddress, ARPEntry>();
             EntriesByMac = new Dictionary<PhysicalAddress, LinkedList<ARPEntry>>();
-            // Refresh adds rows to whatever is already stored and never calls Clear, so repeated
-            // refreshes append duplicate entries to the MAC lists.
             Refresh();
         }
 
@@ -217,6 +215,8 @@ namespace landeNix
 
                 // The row count is read even when the result was ERROR_NO_DATA.
                 Int32 rows = Marshal.ReadInt32(buffer);
+                // The new table replaces the one read before.
+                Clear();
 
                 // The native table starts with a DWORD row count, so the first row begins 4 bytes
                 // past the buffer start.

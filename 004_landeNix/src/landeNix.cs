@@ -106,18 +106,20 @@ namespace landeNix
             // Port 9 is the discard port, a common target for magic packets; the limited broadcast
             // address keeps the packet on the local segment unless the setting names another.
             IPEndPoint broadcast = new IPEndPoint(setting("wolBroadcastAddress", IPAddress.Broadcast), 9);
-            UdpClient udpClient = new UdpClient();
-            udpClient.EnableBroadcast = true;
-            // A 6-byte zeroed array stands in for the "empty" password; null means no password
-            // bytes are appended at all.
-            byte[] password = new byte[6];
-            byte[] noPassword = null;
-            byte[] packetNoPassword = CreateWOLPacket(wakeAddr, noPassword);
-            byte[] packetPassword = CreateWOLPacket(wakeAddr, password);
-            // Both variants are sent so the target wakes whether or not it expects a password
-            // field.
-            udpClient.Send(packetNoPassword, packetNoPassword.Length, broadcast);
-            udpClient.Send(packetPassword, packetPassword.Length, broadcast);
+            using (UdpClient udpClient = new UdpClient())
+            {
+                udpClient.EnableBroadcast = true;
+                // A 6-byte zeroed array stands in for the "empty" password; null means no password
+                // bytes are appended at all.
+                byte[] password = new byte[6];
+                byte[] noPassword = null;
+                byte[] packetNoPassword = CreateWOLPacket(wakeAddr, noPassword);
+                byte[] packetPassword = CreateWOLPacket(wakeAddr, password);
+                // Both variants are sent so the target wakes whether or not it expects a password
+                // field.
+                udpClient.Send(packetNoPassword, packetNoPassword.Length, broadcast);
+                udpClient.Send(packetPassword, packetPassword.Length, broadcast);
+            }
         }
 
         public void SendWOLToIP(IPAddress ip)
@@ -187,15 +189,17 @@ namespace landeNix
             // Creating a UDP client with a remote host only binds and picks a route; no datagram
             // is sent, so the local endpoint reveals the interface the system would use for
             // outbound traffic.
-            var s = new UdpClient(setting("primaryIPProbeAddress", IPAddress.Parse("8.8.8.8")).ToString(), 53);
-            var endpt = s.Client.LocalEndPoint as IPEndPoint;
-            if (endpt != null)
+            using (var s = new UdpClient(setting("primaryIPProbeAddress", IPAddress.Parse("8.8.8.8")).ToString(), 53))
             {
-                return endpt.Address;
-            }
-            else
-            {
-                return null;
+                var endpt = s.Client.LocalEndPoint as IPEndPoint;
+                if (endpt != null)
+                {
+                    return endpt.Address;
+                }
+                else
+                {
+                    return null;
+                }
             }
 
         }

@@ -2,8 +2,11 @@ using System;
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
+using System.Windows.Forms;
+using Microsoft.Win32;
 using alvoLin;
 using Xunit;
 
@@ -208,6 +211,31 @@ namespace alvoLin.Tests
                 run.Connection().UserRequestedStateChange();
                 WaitForState(run, ConnectionState.Failed);
                 Assert.Equal(FailureState.JingleInvalidCredsError, run.Connection().GetFailureState());
+            }
+        }
+
+        [Fact]
+        public void AWakeReconnectsOnlyWhatTheSuspendDropped()
+        {
+            using (var run = Configured("user@mail.example", "secret", true))
+            using (var listener = new alvoLinService.SystemEventListener(run.service.cm))
+            {
+                var power = typeof(alvoLinService.SystemEventListener).GetMethod("SystemEvents_PowerModeChanged", BindingFlags.NonPublic | BindingFlags.Instance);
+                var wndProc = typeof(alvoLinService.SystemEventListener).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance);
+                Action suspend = () => power.Invoke(listener, new object[] { null, new PowerModeChangedEventArgs(PowerModes.Suspend) });
+                Action resume = () => wndProc.Invoke(listener, new object[] { Message.Create(listener.Handle, 0x218, (IntPtr)0x12, IntPtr.Zero) });
+                run.Connection().UserRequestedStateChange();
+                WaitForState(run, ConnectionState.Connected);
+                suspend();
+                WaitForState(run, ConnectionState.Disconnected);
+                resume();
+                WaitForState(run, ConnectionState.Connected);
+                // the user disconnects: a later wake leaves it so
+                run.Connection().UserRequestedStateChange();
+                WaitForState(run, ConnectionState.Disconnected);
+                suspend();
+                resume();
+                Assert.Equal(ConnectionTarget.SignedOut, run.service.cm.getConnectionTarget());
             }
         }
 

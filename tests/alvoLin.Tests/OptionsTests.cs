@@ -41,6 +41,15 @@ namespace alvoLin.Tests
         }
 
         [Fact]
+        public void TheOlderOptionsManagerLoadsTheServiceFlagItSaved()
+        {
+            var older = new midaNix.Classes.OptionsManager();
+            older.isServiceEnabled = true;
+            older.saveOptions();
+            Assert.True(new midaNix.Classes.OptionsManager().isServiceEnabled);
+        }
+
+        [Fact]
         public void APasswordNotToRememberIsNotStored()
         {
             ClearOptions();
