@@ -69,8 +69,10 @@ namespace alvoLin {
         }
         
         private void saveObjectForKey(object obj, string key) {
-            RegistryKey rk = Registry.CurrentUser.CreateSubKey(registryPath);
+            using (RegistryKey rk = Registry.CurrentUser.CreateSubKey(registryPath))
+            {
                 rk.SetValue(key, obj);
+            }
         }
         public void saveBoolForKey(bool b, string key) {
             saveObjectForKey(b, key);
@@ -92,8 +94,11 @@ namespace alvoLin {
             if (runKey == null)
                 runKey = Registry.LocalMachine.OpenSubKey(windowsRK);
 
-            object appName = runKey.GetValue(AppMetadataManager.sharedAppMetadataManager.appBinaryName);
-            return appName != null;
+            using (runKey)
+            {
+                object appName = runKey.GetValue(AppMetadataManager.sharedAppMetadataManager.appBinaryName);
+                return appName != null;
+            }
         }
 
         public void setAutoStart(bool isEnable)
@@ -102,17 +107,20 @@ namespace alvoLin {
             if (runKey == null)
                 runKey = Registry.LocalMachine.OpenSubKey(windowsRK, true);
 
-            if (isEnable)
+            using (runKey)
             {
-                string value = "\"" + System.Windows.Forms.Application.ExecutablePath.ToString() + "\" -autostart";
-                runKey.SetValue(AppMetadataManager.sharedAppMetadataManager.appBinaryName, value);
-            }
-            else
-            {
-                Object objAppName = runKey.GetValue(AppMetadataManager.sharedAppMetadataManager.appBinaryName);
-                if (objAppName != null)
+                if (isEnable)
                 {
-                    runKey.DeleteValue(AppMetadataManager.sharedAppMetadataManager.appBinaryName, false);
+                    string value = "\"" + System.Windows.Forms.Application.ExecutablePath.ToString() + "\" -autostart";
+                    runKey.SetValue(AppMetadataManager.sharedAppMetadataManager.appBinaryName, value);
+                }
+                else
+                {
+                    Object objAppName = runKey.GetValue(AppMetadataManager.sharedAppMetadataManager.appBinaryName);
+                    if (objAppName != null)
+                    {
+                        runKey.DeleteValue(AppMetadataManager.sharedAppMetadataManager.appBinaryName, false);
+                    }
                 }
             }
         }
