@@ -6,7 +6,7 @@
 # alvoLinService.local.config beside the exe.
 set -e
 own=$(hostname -I | awk '{print $1}')
-cd "$(dirname "$0")/../003_alvoLinService/bin/${CONFIGURATION:-Debug}/net48"
+cd "$(dirname "$0")/../alvoLinService/bin/${CONFIGURATION:-Debug}/net48"
 cat > alvoLinService.local.config <<CONFIG
 <appSettings>
   <add key="firewallManagerType" value="NetFw.FirewallManager, NetFw" />

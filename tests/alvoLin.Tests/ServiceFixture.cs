@@ -9,7 +9,7 @@ namespace alvoLin.Tests
 {
     /// <summary>
     /// Hosts the service as mono-service does (OnStart, OnStop) and reaches it as a client does,
-    /// on 002's contracts at the addresses of the service's App.config.
+    /// on midaNix.Classes' contracts at the addresses of the service's App.config.
     /// </summary>
     public class ServiceRun : IDisposable, FormUpdateContractCallback
     {
