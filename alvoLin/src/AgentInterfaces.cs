@@ -23,7 +23,7 @@ namespace alvoLin
         void ListenForJingleTunnelAndConnectLocallyToIpWithDelegateID(string ip, int delegateID);
         void SetPortForServiceTypeWithDelegateID(int port, JingleConstants.JingleServiceType jingleServiceType, int delegateID);
         bool IsLoggedIn();
-        void SetLoginTarget(int nt);
+        void SetLoginTarget(int newLoginTarget);
         void SendAppList(String remotejid, AvailableApplication[] appList);
         void SendActiveAppList(String remotejid, ActiveApplication[] activeAppList);
         void SendCurrentActiveApp(String remotejid, String processName, String windowTitle);

@@ -10,37 +10,37 @@ namespace alvoLin
     public class JingleClient : IJingleClient
     {
         // the native side holds these callbacks, so they stay referenced here
-        OnLoginStateChangeDelegate olscd;
-        OnJingleListenerStoppedDelegate ojlsd;
-        OnLocalListeningDelegate olld;
-        OnLogDelegate old;
-        OnRemoteStatusChangeDelegate orscd;
-        OnIncomingTunnelDelegate oitd;
-        OnTunnelAcceptedDelegate otad;
-        OnTunnelClosedDelegate otcd;
-        OnWolRequestDelegate owrd;
-        OnExecuteRequestDelegate oerd;
-        GetRouterMacAddressDelegate grmad;
-        GetHostMacAddressDelegate ghmad;
+        OnLoginStateChangeDelegate onLoginStateChange;
+        OnJingleListenerStoppedDelegate onJingleListenerStopped;
+        OnLocalListeningDelegate onLocalListening;
+        OnLogDelegate onLog;
+        OnRemoteStatusChangeDelegate onRemoteStatusChange;
+        OnIncomingTunnelDelegate onIncomingTunnel;
+        OnTunnelAcceptedDelegate onTunnelAccepted;
+        OnTunnelClosedDelegate onTunnelClosed;
+        OnWolRequestDelegate onWolRequest;
+        OnExecuteRequestDelegate onExecuteRequest;
+        GetRouterMacAddressDelegate getRouterMacAddress;
+        GetHostMacAddressDelegate getHostMacAddress;
 
         WOL wol = new WOL();
 
         public void setDelegate(IJingleClientDelegate del)
         {
-            olscd = new OnLoginStateChangeDelegate(del.OnLoginStateChange);
-            ojlsd = new OnJingleListenerStoppedDelegate(del.OnJingleListenerStopped);
-            olld = new OnLocalListeningDelegate(del.OnLocalListening);
-            old = new OnLogDelegate(del.OnLog);
-            orscd = new OnRemoteStatusChangeDelegate(del.OnRemoteStatusChange);
-            oitd = new OnIncomingTunnelDelegate(del.OnIncomingTunnel);
-            otad = new OnTunnelAcceptedDelegate(del.OnTunnelAccepted);
-            otcd = new OnTunnelClosedDelegate(del.OnTunnelClosed);
-            owrd = new OnWolRequestDelegate(del.OnWolRequest);
-            oerd = new OnExecuteRequestDelegate(del.OnExecuteRequest);
-            grmad = new GetRouterMacAddressDelegate(wol.GetRouterMacAddressString);
-            ghmad = new GetHostMacAddressDelegate(wol.GetHostMacAddressString);
+            onLoginStateChange = new OnLoginStateChangeDelegate(del.OnLoginStateChange);
+            onJingleListenerStopped = new OnJingleListenerStoppedDelegate(del.OnJingleListenerStopped);
+            onLocalListening = new OnLocalListeningDelegate(del.OnLocalListening);
+            onLog = new OnLogDelegate(del.OnLog);
+            onRemoteStatusChange = new OnRemoteStatusChangeDelegate(del.OnRemoteStatusChange);
+            onIncomingTunnel = new OnIncomingTunnelDelegate(del.OnIncomingTunnel);
+            onTunnelAccepted = new OnTunnelAcceptedDelegate(del.OnTunnelAccepted);
+            onTunnelClosed = new OnTunnelClosedDelegate(del.OnTunnelClosed);
+            onWolRequest = new OnWolRequestDelegate(del.OnWolRequest);
+            onExecuteRequest = new OnExecuteRequestDelegate(del.OnExecuteRequest);
+            getRouterMacAddress = new GetRouterMacAddressDelegate(wol.GetRouterMacAddressString);
+            getHostMacAddress = new GetHostMacAddressDelegate(wol.GetHostMacAddressString);
 
-            JingleDLL.Init(olscd, ojlsd, olld, old, orscd, oitd, otad, otcd, owrd, oerd, grmad, ghmad);
+            JingleDLL.Init(onLoginStateChange, onJingleListenerStopped, onLocalListening, onLog, onRemoteStatusChange, onIncomingTunnel, onTunnelAccepted, onTunnelClosed, onWolRequest, onExecuteRequest, getRouterMacAddress, getHostMacAddress);
         }
 
         public void SetValueForKey(string value, string key)
@@ -96,9 +96,9 @@ namespace alvoLin
             return GetLoginState() == (int)JingleConstants.JingleLoginState.JingleLoginStateSignedIn;
         }
 
-        public void SetLoginTarget(int nt)
+        public void SetLoginTarget(int newLoginTarget)
         {
-            JingleDLL.SetLoginTarget(nt);
+            JingleDLL.SetLoginTarget(newLoginTarget);
         }
 
         public void SendAppList(String remotejid, AvailableApplication[] appList)
@@ -130,10 +130,10 @@ namespace alvoLin
     {
         #region libjingle DLL
         [DllImport("libjingle.dll", CallingConvention = CallingConvention.Cdecl)]
-        public static extern void Init(OnLoginStateChangeDelegate a, OnJingleListenerStoppedDelegate b, OnLocalListeningDelegate c,
-            OnLogDelegate d, OnRemoteStatusChangeDelegate e, OnIncomingTunnelDelegate f, OnTunnelAcceptedDelegate g,
-            OnTunnelClosedDelegate h, OnWolRequestDelegate i, OnExecuteRequestDelegate j,
-            GetRouterMacAddressDelegate k, GetHostMacAddressDelegate l);
+        public static extern void Init(OnLoginStateChangeDelegate onLoginStateChange, OnJingleListenerStoppedDelegate onJingleListenerStopped, OnLocalListeningDelegate onLocalListening,
+            OnLogDelegate onLog, OnRemoteStatusChangeDelegate onRemoteStatusChange, OnIncomingTunnelDelegate onIncomingTunnel, OnTunnelAcceptedDelegate onTunnelAccepted,
+            OnTunnelClosedDelegate onTunnelClosed, OnWolRequestDelegate onWolRequest, OnExecuteRequestDelegate onExecuteRequest,
+            GetRouterMacAddressDelegate getRouterMacAddress, GetHostMacAddressDelegate getHostMacAddress);
 
         [DllImport("libjingle.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern int GetLoginState();

@@ -12,23 +12,23 @@ namespace midaNix.Classes
             void OnLog( string txt );
         }
 
-        OnLoginStateChangeDelegate olstcd;
-        OnJingleListenerStoppedDelegate ojlsd;
-        OnLocalListeningDelegate olld;
-        OnLogDelegate old;
+        OnLoginStateChangeDelegate onLoginStateChange;
+        OnJingleListenerStoppedDelegate onJingleListenerStopped;
+        OnLocalListeningDelegate onLocalListening;
+        OnLogDelegate onLog;
 
         public JingleClient( JingleClient.JingleClientDelegate jcd )
         {
-            olstcd = new OnLoginStateChangeDelegate( jcd.OnLoginStateChange );
-            ojlsd = new OnJingleListenerStoppedDelegate( jcd.OnJingleListenerStopped );
-            olld = new OnLocalListeningDelegate( jcd.OnLocalListening );
-            old = new OnLogDelegate( jcd.OnLog );
+            onLoginStateChange = new OnLoginStateChangeDelegate( jcd.OnLoginStateChange );
+            onJingleListenerStopped = new OnJingleListenerStoppedDelegate( jcd.OnJingleListenerStopped );
+            onLocalListening = new OnLocalListeningDelegate( jcd.OnLocalListening );
+            onLog = new OnLogDelegate( jcd.OnLog );
 
-            Init( olstcd , ojlsd , olld , old );
+            Init( onLoginStateChange , onJingleListenerStopped , onLocalListening , onLog );
         }
 
-       void Init( OnLoginStateChangeDelegate a, OnJingleListenerStoppedDelegate b, OnLocalListeningDelegate c, OnLogDelegate d ) {
-            JingleDLL.Init( a, b, c, d );
+       void Init( OnLoginStateChangeDelegate onLoginStateChange, OnJingleListenerStoppedDelegate onJingleListenerStopped, OnLocalListeningDelegate onLocalListening, OnLogDelegate onLog ) {
+            JingleDLL.Init( onLoginStateChange, onJingleListenerStopped, onLocalListening, onLog );
         }
         public int GetLoginState()
         {
@@ -40,9 +40,9 @@ namespace midaNix.Classes
             return JingleDLL.GetError();
         }
 
-        public void SetLoginTarget( int nt )
+        public void SetLoginTarget( int newLoginTarget )
         {
-            JingleDLL.SetLoginTarget( nt );
+            JingleDLL.SetLoginTarget( newLoginTarget );
         }
 
         public void SetValueForKey( string value , string key )

@@ -7,7 +7,7 @@ namespace midaNix.Classes
     class JingleDLL
     {
         [DllImport( "libjingle.dll" )]
-        public static extern void Init( OnLoginStateChangeDelegate a, OnJingleListenerStoppedDelegate b, OnLocalListeningDelegate c, OnLogDelegate d );
+        public static extern void Init( OnLoginStateChangeDelegate onLoginStateChange, OnJingleListenerStoppedDelegate onJingleListenerStopped, OnLocalListeningDelegate onLocalListening, OnLogDelegate onLog );
 
         [DllImport( "libjingle.dll" )]
         public static extern int GetLoginState();
