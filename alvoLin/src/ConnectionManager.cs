@@ -435,12 +435,12 @@ namespace alvoLin
             }
         }
 
-        private void retry(FailureState fl = FailureState.JingleNetworkError)
+        private void retry(FailureState reason = FailureState.JingleNetworkError)
         {
             lock (cmLock)
             {
                 currentState = ConnectionState.Retrying;
-                failureState = fl;
+                failureState = reason;
                 updateForm();
             }
         }
@@ -656,8 +656,8 @@ namespace alvoLin
         {
             logger.Log("Jingle login state change");
 
-            int Jstate = jc.GetLoginState();
-            if (Jstate == (int)JingleConstants.JingleLoginState.JingleLoginStateSignedIn) // signed in
+            int loginState = jc.GetLoginState();
+            if (loginState == (int)JingleConstants.JingleLoginState.JingleLoginStateSignedIn) // signed in
             {
                 if (this.currentState == ConnectionState.JingleLogin || this.
                     currentState == ConnectionState.Retrying)
@@ -666,7 +666,7 @@ namespace alvoLin
                     connected();
                 }
             }
-            else if (Jstate == (int)JingleConstants.JingleLoginState.JingleLoginStateSignedOut) // signed out
+            else if (loginState == (int)JingleConstants.JingleLoginState.JingleLoginStateSignedOut) // signed out
             {
                 // if there was a problem signing in... fail with the proper reason
                 if (this.currentState == ConnectionState.JingleLogin)
@@ -715,7 +715,7 @@ namespace alvoLin
                     retry();
                 }
                 else if (this.currentState == ConnectionState.JingleLogin &&
-                    Jstate == (int)JingleConstants.JingleLoginState.JingleLoginStateChanging)
+                    loginState == (int)JingleConstants.JingleLoginState.JingleLoginStateChanging)
                 {
                     retry();
                 }
@@ -791,8 +791,8 @@ namespace alvoLin
             wol.SendWOLPacketTo(PhysicalAddress.Parse(hostMacAddress));
 
             //wake using ipaddress list
-            string[] ipAddresses_array = ipAddresses.Split(';');
-            foreach (string ipAddressString in ipAddresses_array)
+            string[] ipAddressStrings = ipAddresses.Split(';');
+            foreach (string ipAddressString in ipAddressStrings)
             {
                 try
                 {
@@ -1011,13 +1011,13 @@ namespace alvoLin
                 if (busyPorts.Count() > 0)
                 {
                     // a port listened on for IPv4 and IPv6 is listed twice
-                    var busyPorts2 =
+                    var higherBusyPorts =
                     (from p in IPGlobalProperties.GetIPGlobalProperties()
                     .GetActiveTcpListeners() where p.Port > 5900 orderby p.Port select p.Port).Distinct();
-                    if (busyPorts2.Count() > 0)
+                    if (higherBusyPorts.Count() > 0)
                     {
-                        int prevPort = busyPorts2.First();
-                        foreach (int busyPort in busyPorts2)
+                        int prevPort = higherBusyPorts.First();
+                        foreach (int busyPort in higherBusyPorts)
                         {
                             if (busyPort != prevPort)
                             {

@@ -13,7 +13,7 @@ namespace alvoLin
         /// <summary>
         /// FormLogger treats this argument as the full file path to write.
         /// </summary>
-        void SaveLog(string folder);
+        void SaveLog(string filename);
     }
     
 } //end namespace alvoLin

@@ -60,7 +60,7 @@ namespace alvoLinService
             }
         }
 
-        public bool countCallbacks()
+        public bool allClientsClosed()
         {
             lock (statusSub)
             {

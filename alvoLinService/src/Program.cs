@@ -24,13 +24,13 @@ namespace alvoLinService
             }
             catch (Exception ex)
             {
-                string CurentLogName = "WindowsService.ExceptionLog";
-                if (!EventLog.SourceExists(CurentLogName))
+                string ExceptionLogSource = "WindowsService.ExceptionLog";
+                if (!EventLog.SourceExists(ExceptionLogSource))
                 {
-                    EventLog.CreateEventSource(CurentLogName, "Application");
+                    EventLog.CreateEventSource(ExceptionLogSource, "Application");
                 }
                 EventLog warnLog = new EventLog();
-                warnLog.Source = CurentLogName;
+                warnLog.Source = ExceptionLogSource;
 
                 String ErrorText = String.Format(
                     "Exception: {0} \n\nStack: {1}",

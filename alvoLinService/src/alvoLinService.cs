@@ -124,7 +124,7 @@ namespace alvoLinService
             if (connectionService != null)
             {
                 connectionService.closeClients();
-                while (!connectionService.countCallbacks())
+                while (!connectionService.allClientsClosed())
                 {
                     Thread.Sleep(100);
                 }
@@ -161,7 +161,7 @@ namespace alvoLinService
                 if (connectionService != null)
                 {
                     connectionService.closeClients();
-                    while (!connectionService.countCallbacks())
+                    while (!connectionService.allClientsClosed())
                     {
                         Thread.Sleep(100);
                     }

@@ -152,18 +152,18 @@ namespace landeNix
         /// <param name="entry"></param>
         private void AddARPEntry(ARPEntry entry)
         {
-            LinkedList<ARPEntry> ELL;
+            LinkedList<ARPEntry> entries;
 
             if (EntriesByMac.ContainsKey(entry.MacAddress))
-                ELL = EntriesByMac[entry.MacAddress];
+                entries = EntriesByMac[entry.MacAddress];
             else
-                ELL = new LinkedList<ARPEntry>();
+                entries = new LinkedList<ARPEntry>();
 
             // Every row for a MAC is kept in arrival order, so one hardware address can map to
             // several IPs.
-            ELL.AddLast(entry);
+            entries.AddLast(entry);
 
-            EntriesByMac[entry.MacAddress] = ELL;
+            EntriesByMac[entry.MacAddress] = entries;
             // If an IP appears again, the later row replaces the earlier one in the IP index,
             // while both rows stay in the MAC list.
             EntriesByIp[entry.IpAddress] = entry;
