@@ -50,9 +50,7 @@ namespace alvoLin
         {
             get
             {
-                string appBinName = Assembly.GetExecutingAssembly().GetName().Name.ToString();
-
-                return appBinName;
+                return Assembly.GetExecutingAssembly().GetName().Name;
             }
         }
 

@@ -349,13 +349,11 @@ namespace alvoLin
             {
                 if (!om.isOnlyLocalAccess)
                 {
-                    // wake on LAN application runs every time GUI is open.
-                    WOL autowol = new WOL();
                     currentState = ConnectionState.Connected;
                     //add server for future powerup logins
                     ServerInfoManager.addServerWithInfo(new Dictionary<string, string> { 
-                                                                                            { "jid", jc.GetJidStr() }, 
-                                                                                            { "name", om.getHostName() }
+                                                                                            { ServerInfoManager.kServerInfoApiServerJIDKey, jc.GetJidStr() }, 
+                                                                                            { ServerInfoManager.kServerInfoApiServerNameKey, om.getHostName() }
                                                                                         },
                                                         om.username);
                     doDelayedServiceSearch();
@@ -608,7 +606,7 @@ namespace alvoLin
                             servicesChecked.Add("rdp");
                         }
                         serviceName = String.Join(",", servicesChecked.ToArray());
-                        jc.SetValueForKey(serviceName, "JingleKVServiceName");
+                        jc.SetValueForKey(serviceName, JingleConstants.JingleKVServiceName);
                         currentRDPService = discoveredRDPService;
                         currentVNCService = discoveredVNCService;
                     
@@ -891,16 +889,16 @@ namespace alvoLin
             {
                 case OptionsManager.GoogleConnectionMethod.HTTP:
                     {
-                        return "JingleConnectionHTTP";
+                        return JingleConstants.JingleConnectionHTTP;
                     }
                 case OptionsManager.GoogleConnectionMethod.XMPP:
                     {
-                        return "JingleConnectionXMPP";
+                        return JingleConstants.JingleConnectionXMPP;
                     }
                 case OptionsManager.GoogleConnectionMethod.HTTPS:
                 default:
                     {
-                        return "JingleConnectionHTTPS";
+                        return JingleConstants.JingleConnectionHTTPS;
                     }
             }
         }

@@ -111,7 +111,7 @@ namespace alvoLin {
             {
                 if (isEnable)
                 {
-                    string value = "\"" + System.Windows.Forms.Application.ExecutablePath.ToString() + "\" -autostart";
+                    string value = "\"" + System.Windows.Forms.Application.ExecutablePath + "\" -autostart";
                     runKey.SetValue(AppMetadataManager.sharedAppMetadataManager.appBinaryName, value);
                 }
                 else

@@ -38,7 +38,6 @@ namespace alvoLin
                 RegisterService rs = zeroConfServices_[st];
                 zeroConfServices_.Remove(st);
                 rs.Dispose();
-                rs = null;
                 
                 if( isPublishing_.ContainsKey(st) )
                     isPublishing_[st] = false;

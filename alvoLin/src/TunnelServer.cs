@@ -59,10 +59,8 @@ namespace alvoLin
 
         public IEnumerable<string> getJids()
         {
-            IEnumerable<string> jids =
-                from tunnel in _tunnels
-                select (tunnel.jid);
-            return jids;
+            return from tunnel in _tunnels
+                   select tunnel.jid;
         }
 
 

@@ -34,7 +34,7 @@ namespace alvoLin
                 IEnumerable<NetFwTypeLib.INetFwAuthorizedApplication> authorizedApps = sharedFireWallManager.LocalPolicy.CurrentProfile.AuthorizedApplications.Cast<NetFwTypeLib.INetFwAuthorizedApplication>();
 
                 var appName = Assembly.GetEntryAssembly().GetName().Name;
-                var path = Assembly.GetEntryAssembly().Location.ToString();
+                var path = Assembly.GetEntryAssembly().Location;
                 
                 foreach (NetFwTypeLib.INetFwAuthorizedApplication app in authorizedApps)
                 {
@@ -56,7 +56,7 @@ namespace alvoLin
 
 
                 var appName = Assembly.GetEntryAssembly().GetName().Name;
-                var path = Assembly.GetEntryAssembly().Location.ToString();
+                var path = Assembly.GetEntryAssembly().Location;
 
                 foreach (NetFwTypeLib.INetFwAuthorizedApplication app in authorizedApps)
                 {

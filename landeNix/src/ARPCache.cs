@@ -72,7 +72,7 @@ namespace landeNix
 
             // dwAddr holds the IPv4 bytes in network order, and the IPAddress(long) constructor
             // reads them in that same byte order on little-endian Windows.
-            IpAddress_ = new IPAddress((long) entry.dwAddr);
+            IpAddress_ = new IPAddress(entry.dwAddr);
             MacAddress_ = new PhysicalAddress(mac);
 
         }

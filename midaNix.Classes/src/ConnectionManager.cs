@@ -289,7 +289,7 @@ namespace midaNix.Classes
                 jc.SetValueForKey("vnc", JingleConstants.JingleKVServiceName);
                 jc.SetValueForKey("true", JingleConstants.JingleKVIsServer);
                 jc.SetValueForKey("false", JingleConstants.JingleKVIsClient);
-                jc.SetValueForKey("WINDOWS", JingleConstants.JingleKVOSTyype);
+                jc.SetValueForKey(JingleConstants.JingleOSWindows, JingleConstants.JingleKVOSTyype);
                 jc.SetValueForKey(AppMetadataManager.sharedAppMetadataManager.appName, JingleConstants.JingleKVAppName);
                 jc.SetValueForKey(AppMetadataManager.sharedAppMetadataManager.version, JingleConstants.JingleKVVersion);
                 jc.SetValueForKey((om.isEncryptionEnabled) ? "true" : "false", JingleConstants.JingleKVSSHEnabled);

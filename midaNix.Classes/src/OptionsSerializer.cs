@@ -61,17 +61,17 @@ namespace midaNix.Classes
 
         public void loadUnencryptedStringForKey(ref String str, string key)
         {
-            string str1 = "";
+            string strEnc = "";
 
-            loadStringForKey(ref str1, key);
+            loadStringForKey(ref strEnc, key);
 
-            if (str1 == "")
+            if (strEnc == "")
             {
                 str = "";
             }
             else
             {
-                str = Cryptography.DecryptString(str1);
+                str = Cryptography.DecryptString(strEnc);
             }
         }
         /////////////////////////////////////////////////////////////////////////
@@ -126,7 +126,7 @@ namespace midaNix.Classes
             {
                 if (isEnable)
                 {
-                    string path = '"' + Application.ExecutablePath.ToString() + "\" -autostart";
+                    string path = '"' + Application.ExecutablePath + "\" -autostart";
 
                     rk.SetValue(AppMetadataManager.sharedAppMetadataManager.appBinaryName, path);
                 }
