@@ -657,8 +657,8 @@ namespace alvoLin
             int loginState = jc.GetLoginState();
             if (loginState == (int)JingleConstants.JingleLoginState.JingleLoginStateSignedIn) // signed in
             {
-                if (this.currentState == ConnectionState.JingleLogin || this.
-                    currentState == ConnectionState.Retrying)
+                if (this.currentState == ConnectionState.JingleLogin ||
+                    this.currentState == ConnectionState.Retrying)
                 {
                     InitializeProxyAndListen();
                     connected();
@@ -707,8 +707,8 @@ namespace alvoLin
             }
             else // bad or changing state - just set that state so the machine behaves
             {
-                if ((this.currentState == ConnectionState.Connected) || (
-                    this.currentState == ConnectionState.Retrying))
+                if (this.currentState == ConnectionState.Connected ||
+                    this.currentState == ConnectionState.Retrying)
                 {
                     retry();
                 }
@@ -732,13 +732,13 @@ namespace alvoLin
         {
             logger.Log(string.Format("encryption update: {0}", clientSupportsEncryption));
             clientSettings[jid] = clientSupportsEncryption;
-            if (!(isActive))
+            if (!isActive)
             {
                 _onlineJids.Remove(jid);
             }
             else
             {
-                if (!(_onlineJids.Contains(jid)))
+                if (!_onlineJids.Contains(jid))
                 {
                     _onlineJids.Add(jid);
                 }
@@ -768,12 +768,12 @@ namespace alvoLin
             string type = Regex.Match(jid, Regex.Escape(om.username) + "/alvoLin\\.([A-Za-z]+)\\..+").Groups[1].Value;
             if (type == "")
                 type = "unknown";
-            appPoller.Start(om.username, type, om.analyticsEnabled.GetValueOrDefault() && om.analyticsEnabled.HasValue);
+            appPoller.Start(om.username, type, om.analyticsEnabled == true);
         }
 
         public void OnTunnelClosed(int delegateID)
         {
-            if ((this.tunnelListener != null) && (!(this.tunnelListener.isConnected)))
+            if (this.tunnelListener != null && !this.tunnelListener.isConnected)
             {
                 appPoller.Stop();
             }
