@@ -875,7 +875,7 @@ namespace alvoLin
             logger.LogInternal(message);
         }
 
-        public void SaveLog(string fileloc)
+        public void SaveLog(string filename)
         {
         }
 

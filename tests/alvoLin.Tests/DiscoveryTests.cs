@@ -16,7 +16,7 @@ namespace alvoLin.Tests
         public void discoveredServices(List<Service> list) { found = list; answered.Set(); }
         public void Log(string message) { }
         public void LogInternal(string message) { }
-        public void SaveLog(string folder) { }
+        public void SaveLog(string filename) { }
         public void startSucceeded(int port) { startedPort = port; }
         public void startFailedMutex() { }
         public void startFailedError() { }
